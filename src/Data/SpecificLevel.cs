@@ -1,0 +1,13 @@
+namespace Data
+{
+	/// <summary>
+	/// Ordered from least to most specific; UNSPECIFIC is 0.
+	/// </summary>
+	public enum SpecificLevel : int
+	{
+		UNSPECIFIC = 0,
+		HOST_SPECIFIC = 1,
+		COOKIE_SPECIFIC = 2,
+		SPECIFIC = 3,
+	}
+}
