@@ -1,6 +1,5 @@
 using System;
-using CCCore.Exceptions;
-using CCCore.Util;
+using Util;
 
 namespace CCCore
 {

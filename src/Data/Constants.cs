@@ -57,10 +57,10 @@ namespace Data
 		public static Color BLUE_COLOR = Color.FromArgb(0, 0, 102);
 		public static Color BACKGROUND_COLOR = Color.FromArgb(224, 224, 224);
 		/// <summary>
-		/// Format pattern for cookie expiry dates; the quoted 'M' keeps the letter literal, so the
-		/// suffix always prints as GMT.
+		/// Format pattern for cookie expiry dates, the form browsers read (Mon, 01-Jan-2001
+		/// 00:00:00 GMT); write it with the invariant culture so the names stay English.
 		/// </summary>
-		public const string COOKIE_DATE_FORMAT = "dddd, dd-MM-yyyy HH:mm:ss G'M'T";
+		public const string COOKIE_DATE_FORMAT = "ddd, dd-MMM-yyyy HH:mm:ss 'GMT'";
 		public const string PROCESS = "ccrusher";
 		/// <summary>
 		/// The last entry is the vertical tab, written as a Unicode escape because it has no short

@@ -6,6 +6,8 @@ namespace Data
 	public enum ExtCookieAction : int
 	{
 		UNKNOWN = 0,
+		NONE = 0,
+		PROMPT = 0,
 		ACCEPT = 1,
 		SESSION_ONLY = 2,
 		REJECT = 3,

@@ -10,5 +10,6 @@ namespace Data
 		FAIRLY = 2,
 		CONFIDENT = 3,
 		CERTAIN = 4,
+		SURE_YES = CERTAIN,
 	}
 }

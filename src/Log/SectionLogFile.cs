@@ -4,8 +4,6 @@ using System.Web;
 using System.Net;
 
 using Util;
-using Util.Web;
-using Util.Sockets;
 
 namespace Log {
 	/// <summary>

@@ -204,8 +204,10 @@ namespace Proxy{
 	      byte[] act_length_block = fromBrowser.read(blocklength);
 	      toHost.Send(act_length_block,0,act_length_block.Length,SocketFlags.None);
 	    }
-	    byte[] length_block = fromBrowser.read(remainder);
-	    toHost.Send(length_block,0,length_block.Length,SocketFlags.None);
+	    if(remainder > 0){
+	      byte[] length_block = fromBrowser.read(remainder);
+	      toHost.Send(length_block,0,length_block.Length,SocketFlags.None);
+	    }
 	  }else{
 	    byte[] residual = fromBrowser.readAll();
 	    if(residual.Length > 0) toHost.Send(residual,0,residual.Length,SocketFlags.None);
@@ -215,7 +217,7 @@ namespace Proxy{
 	  SocketBufferedReader fromHost = new SocketBufferedReader(ref toHost);
 	  byte[] tmp = null;
 	  // Accepts both CRLF and bare LF header terminators from servers.
-	  byte[] response = fromHost.readUntilAny("\n\r\n","\n\n");
+	  byte[] response = fromHost.readUntilAny(new string[]{"\n\r\n","\n\n"});
 	  if (response.Length>0){
 	    string header_string = System.Text.Encoding.UTF8.GetString(response);
 	    try{

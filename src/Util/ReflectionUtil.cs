@@ -120,9 +120,8 @@ namespace Util
 				throw new ArgumentNullException("methodInfo", "MethodInfo was null");
 			Array values;
 			Type t = methodInfo.ReturnType;
-			// The result array is typed by the return type; for a void method it is
-			// Array.CreateInstance on void.
-			values = Array.CreateInstance(t, o == null ? 0 : o.Length);
+			// The result array is typed by the return type; a void method gets an array of nulls.
+			values = Array.CreateInstance(t == typeof(void) ? typeof(object) : t, o == null ? 0 : o.Length);
 			for(int i = 0; i < values.Length; i++)
 			{
 				object current = o[i];

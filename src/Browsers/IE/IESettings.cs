@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using Microsoft.Win32;
 using Util;
 
-using WindowsOS.DialConn;
 
 namespace Browsers.IE
 {

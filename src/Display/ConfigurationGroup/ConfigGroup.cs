@@ -352,7 +352,7 @@ namespace Display.ConfigurationGroup
 		{
 			// Keeps the folder that holds prefs.js, so profiles are listed and compared by
 			// directory and not by file. For example, C:\p\x\prefs.js becomes C:\p\x.
-			string newPath = dialogBox.FileName.Substring(0,dialogBox.FileName.LastIndexOf(@"\"));
+			string newPath = System.IO.Path.GetDirectoryName(dialogBox.FileName);
 			// The duplicate check is an exact string match, so the same folder written with
 			// different letter case is accepted twice.
 			if (netscapeListBox.Items.Contains(newPath))

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Util.Collections;
 
 using CCCore;
-using CCI;
 using Display;
 using Display.Util;
 
@@ -105,10 +104,9 @@ namespace Display.JavaScript
 		  theView.FullRowSelect=true;
 		  theView.LostFocus+=new EventHandler(theView_LostFocus);
 		  theView.ColumnClick+=new ColumnClickEventHandler(theView_ColumnClick);
-		  // Making a collection on theView and adding to it puts the headers on theView.Columns,
-		  // which getColumnWidths reads straight after. A width of -2 sizes each column to its
-		  // header.
-		  ListView.ColumnHeaderCollection tempColumns=new ListView.ColumnHeaderCollection(theView);
+		  // The headers go on theView.Columns, which getColumnWidths reads straight after. A width
+		  // of -2 sizes each column to its header.
+		  ListView.ColumnHeaderCollection tempColumns=theView.Columns;
 		  tempColumns.Add(columnNames[0], -2, HorizontalAlignment.Left);
 		  tempColumns.Add(columnNames[1], -2, HorizontalAlignment.Left);
 		  

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Display.Util;
-using Display.Resources;
-using Display.Settings;
 using CCCore;
 using CCCore.Ext;
 

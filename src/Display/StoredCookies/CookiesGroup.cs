@@ -127,7 +127,7 @@ namespace Display.StoredCookies
 			this.theView.LostFocus += new EventHandler(this.theView_LostFocus);
 			this.theView.ItemActivate += new EventHandler(this.theView_ItemActivate);
 			this.theView.KeyDown += new KeyEventHandler(this.theView_KeyDown);
-			ListView.ColumnHeaderCollection theNewColumns = new ListView.ColumnHeaderCollection(this.theView);
+			ListView.ColumnHeaderCollection theNewColumns = this.theView.Columns;
             theNewColumns.Add(columnNames[0], -1, HorizontalAlignment.Left); theNewColumns.Add(columnNames[1], -1, HorizontalAlignment.Left);
 			theNewColumns.Add(columnNames[2], -1, HorizontalAlignment.Left); theNewColumns.Add(columnNames[3], -1, HorizontalAlignment.Left);
 			// A width of 1 keeps the index column out of sight while its text stays readable for
@@ -487,7 +487,7 @@ namespace Display.StoredCookies
 		{
 			// Only the folder of the chosen file is kept; for example, "C:\data\cookies.txt"
 			// becomes "C:\data". A folder already listed is reported, not added twice.
-			string subfix = (this.dialogBox.FileName).Substring(0, (this.dialogBox.FileName).LastIndexOf("\\"));
+			string subfix = Path.GetDirectoryName(this.dialogBox.FileName);
 			if (this.path.Items.Contains(subfix))
 				MessageBox.Show("The path "+subfix+" is already listed.", this.session.Licensed ? "Cookie Crusher" : "Cookie Crusher (30-Day Trial Version)", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			else
@@ -518,9 +518,8 @@ namespace Display.StoredCookies
 				detected = BrowserUtil.getNetscapeCookieDirectory();
 			for (int x=0; x<detected.Length; x++)
 			{
-				// IE results are used as they are, while Netscape results are cut at the last
-				// backslash to get their folder.
-				string toAdd = this.ieRadioButton.Checked ? detected[x] : detected[x].Substring(0, detected[x].LastIndexOf(@"\"));
+				// IE results are used as they are, while Netscape results are cut to their folder.
+				string toAdd = this.ieRadioButton.Checked ? detected[x] : Path.GetDirectoryName(detected[x]);
 				if (!this.path.Items.Contains(toAdd))
 				{
 					this.path.Items.Add(toAdd);

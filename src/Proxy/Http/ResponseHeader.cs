@@ -8,8 +8,6 @@ using System.Web;
 using System.Collections.Generic;
 
 using Util;
-using Util.Web;
-using Util.Sockets;
 
 namespace Proxy.Http
 {
@@ -134,7 +132,7 @@ namespace Proxy.Http
 				if (!cookie.Discard) 
 				{
 					cookBuilder.Append("; expires=");
-					cookBuilder.Append(cookie.Expires.ToUniversalTime().ToString("dddd, dd-MM-yyyy HH:mm:ss G'M'T"));
+					cookBuilder.Append(cookie.Expires.ToUniversalTime().ToString(Data.Constants.COOKIE_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture));
 				}
 				// A domain with a leading dot forces a path attribute even when Path is empty.
 				if(cookie.Path != null && cookie.Path.Length > 0 || (cookie.Domain != null && cookie.Domain.StartsWith(".")))

@@ -64,7 +64,7 @@ namespace Util.Date
 		/// <summary>
 		/// The start of January, 1, 1970.  
 		/// </summary>
-		private static DateTime JAN1_1970;
+		private static DateTime JAN1_1970 = new DateTime(1970, 1, 1);
 
 		/// <summary>
 		/// Holds miscellaneous patterns for testing in safeString()
