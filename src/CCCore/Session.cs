@@ -425,10 +425,10 @@ namespace CCCore{
 	    CookieAddress ca = new CookieAddress(hn);
 	    ExtCookieAction ret = this.FilterLists.characterize(ca);
 	    
-	    // Selective filtering runs only for hosts the persisted lists do not accept, and only when
-	    // scripts are not accepted wholesale.
+	    // Selective filtering runs only for hosts the persisted lists do not accept, and skips
+	    // hosts no list holds when scripts of unknown domains are accepted.
 	    if (ret != ExtCookieAction.ACCEPT &&
-	      ! settings.JavaScriptAccept){
+	      ! (settings.JavaScriptAccept && ret == ExtCookieAction.NONE)){
 	      //do a thgouroug job
 	      teams = CookieProcessor.doublyImprovedJavascriptCookieFiltering(ref content);
 	    }

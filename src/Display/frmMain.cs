@@ -41,12 +41,13 @@ namespace Display
 			}
 			BackColor = Constants.BACKGROUND_COLOR;
 			ClientSize = new Size(CHOOSER_WIDTH + PANEL_SIZE.Width + 3 * PAD, PANEL_SIZE.Height + 2 * PAD);
-			if (session.Settings.mainWidth > 0 && session.Settings.mainHeight > 0)
-				Size = new Size(session.Settings.mainWidth, session.Settings.mainHeight);
 
 			disableMenuItem = new MenuItem("&Disable Filtering", new EventHandler(disableMenuItem_Click));
 			Menu = new MainMenu(new MenuItem[] {new MenuItem("&File", new MenuItem[] {disableMenuItem,
 				new MenuItem("E&xit", new EventHandler(exitMenuItem_Click))})});
+			// the saved size comes after the menu, which applies the ClientSize above again
+			if (session.Settings.mainWidth > 0 && session.Settings.mainHeight > 0)
+				Size = new Size(session.Settings.mainWidth, session.Settings.mainHeight);
 
 			panels = new ProgramGroup[] {new ConfigGroup(session), new ListsGroup(session), new RulesGroup(session),
 				new JavaScriptGroup(session), new SessionGroup(session), new CookiesGroup(session)};

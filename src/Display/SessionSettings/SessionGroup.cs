@@ -171,8 +171,8 @@ namespace Display.SessionSettings
 			allRadioButton.Location = new Point(448, 148);
 			allRadioButton.Height = 15;
 			allRadioButton.FlatStyle = FlatStyle.Flat;
-			// "all" is checked when neither "accepts" nor "rejects" was saved.
-			allRadioButton.Checked = !(acceptRadioButton.Checked || rejectRadioButton.Checked);
+			// "all" is checked when none of "accepts", "session accepts" and "rejects" was saved.
+			allRadioButton.Checked = !(acceptRadioButton.Checked || sessionRadioButton.Checked || rejectRadioButton.Checked);
 			allRadioButton.CheckedChanged += new EventHandler(allRadioButton_CheckedChanged);
 			allRadioButton.Click += new EventHandler(allRadioButton_Click);
 
@@ -296,6 +296,7 @@ namespace Display.SessionSettings
 			// and its action must match the checked radio button unless "all" is checked.
 			if (
 				((action == Data.ExtCookieAction.ACCEPT && acceptRadioButton.Checked) ||
+				(action == Data.ExtCookieAction.SESSION_ONLY && sessionRadioButton.Checked) ||
 				(action == Data.ExtCookieAction.REJECT && rejectRadioButton.Checked) ||
 				(allRadioButton.Checked))
 				&&
