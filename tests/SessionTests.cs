@@ -56,9 +56,7 @@ namespace Tests
 			ArrayList shown = new ArrayList();
 			session.GUI.Invoke(new MethodInvoker(delegate
 			{
-				ListBox chooser = null;
-				foreach (Control c in session.GUI.Controls)
-					chooser = c is ListBox ? (ListBox)c : chooser;
+				ListBox chooser = (ListBox)find(session.GUI, typeof(ListBox), null);
 				for (int i = 0; i < chooser.Items.Count; i++)
 				{
 					chooser.SelectedIndex = i;
@@ -251,15 +249,19 @@ namespace Tests
 			string head = "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\n";
 			foreach (string setCookie in setCookies)
 				head += "Set-Cookie: " + setCookie + "\r\n";
-			OriginServer origin = new OriginServer(head, "ok");
-			return OriginServer.Fetch(session.Proxy.Port, "GET " + origin.Url("/") + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+			return fetch(new OriginServer(head, "ok").Url("/"));
 		}
 
 		private string fetchPage(out string page)
 		{
 			OriginServer origin = new OriginServer("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\n", SCRIPT);
 			page = origin.Url("/page.html");
-			return OriginServer.Fetch(session.Proxy.Port, "GET " + page + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+			return fetch(page);
+		}
+
+		private string fetch(string url)
+		{
+			return OriginServer.Fetch(session.Proxy.Port, "GET " + url + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
 		}
 
 		private ExtCookieAction decide(string host, DateTime expires)
