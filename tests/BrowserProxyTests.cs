@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Browsers.IE;
 using Browsers.Netscape;
 using Microsoft.Win32;
@@ -72,6 +73,36 @@ namespace Tests
 			ie.setProxy(null, -1);
 			Assert.Equal(0, key.GetValue("ProxyEnable"));
 			Assert.Equal("", key.GetValue("ProxyServer"));
+		}
+
+		[Fact]
+		public void ieDialUpConnectionKeepsItsOtherProxies()
+		{
+			string name = "Dial-up " + Guid.NewGuid(), path = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Connections";
+			string host = new string('f', 30) + "." + new string('t', 30) + "." + new string('p', 30) + ".example.org";
+			byte[] proxies = Encoding.ASCII.GetBytes("ftp=" + host + ":21");
+			// the proxy data: its length at 0x0C, the proxy text from 0x10, then the rest of the entry
+			byte[] entry = new byte[0x10 + proxies.Length + 4];
+			entry[0x08] = 1;
+			entry[0x0C] = (byte)proxies.Length;
+			proxies.CopyTo(entry, 0x10);
+			using (RegistryKey connections = Registry.CurrentUser.OpenSubKey(path, true))
+				connections.SetValue(name, entry);
+			try
+			{
+				IEConnection dialUp = Array.Find(new IESettings(null).Connections, c => c.ToString() == name);
+				dialUp.setProxy("127.0.0.1", 5555);
+				byte[] data;
+				using (RegistryKey connections = Registry.CurrentUser.OpenSubKey(path))
+					data = (byte[])connections.GetValue(name);
+				Assert.Equal("http=127.0.0.1:5555;ftp=" + host + ":21", Encoding.ASCII.GetString(data, 0x10, data[0x0C]));
+				Assert.Equal(0x10 + data[0x0C] + 4, data.Length);
+			}
+			finally
+			{
+				using (RegistryKey connections = Registry.CurrentUser.OpenSubKey(path, true))
+					connections.DeleteValue(name);
+			}
 		}
 	}
 }

@@ -31,6 +31,29 @@ namespace Tests
 			string page = "<p>a</p><script>x=1;</script><p>b</p><script type=\"t\">y=2;</script><scripts>";
 			Assert.Equal(2, CookieProcessor.removeAllJavaScript(ref page));
 			Assert.Equal("<p>a</p><p>b</p><scripts>", page);
+
+			// a script tag written by an earlier script went with it
+			page = "<p>a</p><script>document.write(\"<script src=x>\");</script><p>b</p>";
+			Assert.Equal(1, CookieProcessor.removeAllJavaScript(ref page));
+			Assert.Equal("<p>a</p><p>b</p>", page);
+		}
+
+		[Fact]
+		public void htmlScriptCookieWritesAreCommentedOutInTextOrder()
+		{
+			string page = "<script>\ndocument.cookie=\"a=1\";\ndocument.cookie=\"b=2\";\n</script><script></script><script>\n"
+				+ "var d=document;\nd.cookie=\"c=3\";\ndocument.cookie=\"e=5\";\nwindow.document.cookie=\"f=6\";\n</script>";
+			Assert.Equal(5, CookieProcessor.removeHtmlJavaScriptCookies(ref page));
+			Assert.Equal("<script>\n/*document.cookie=\"a=1\";*/\n/*document.cookie=\"b=2\";*/\n</script><script></script><script>\n"
+				+ "var d=document;\n/*d.cookie=\"c=3\";*/\n/*document.cookie=\"e=5\";*/\n/*window.document.cookie=\"f=6\";*/\n</script>", page);
+		}
+
+		[Fact]
+		public void secureFlagIsReadWhereverItStands()
+		{
+			ResponseHeader header = ResponseHeader.parse("HTTP/1.1 200 OK\r\nSet-Cookie: a=1; secure; path=/\r\nSet-Cookie: b=2; path=/; HttpOnly\r\n\r\n");
+			Assert.True(header.Cookies[0].Secure);
+			Assert.False(header.Cookies[1].Secure);
 		}
 
 		[Fact]

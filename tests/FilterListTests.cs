@@ -47,6 +47,11 @@ namespace Tests
 			Assert.Equal(ExtCookieAction.NONE, m.characterize(address("example.org", "id")));
 			Assert.Equal(ExtCookieAction.NONE, m.contains(address("shop.example.com", null)));
 			Assert.Equal(ExtCookieAction.ACCEPT, m.contains(address("*.example.com", null)));
+
+			// an empty cookie name is no name, so that entry ranks as a plain host, below a named pattern
+			m.addSessionOnly(address("mail.example.com", ""));
+			m.addReject(address("*.example.com", "y"));
+			Assert.Equal(ExtCookieAction.REJECT, m.characterize(address("mail.example.com", "y")));
 		}
 
 		[Fact]

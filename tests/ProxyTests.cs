@@ -1,8 +1,12 @@
 using System;
 using System.Collections;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Proxy;
 using Proxy.Http;
+using Util.Net.Sockets;
 using Xunit;
 
 namespace Tests
@@ -63,6 +67,64 @@ namespace Tests
 			{
 				proxy.Dispose();
 			}
+		}
+
+		[Fact]
+		public void restartToAPortInUseGivesUp()
+		{
+			TcpListener holder = new TcpListener(IPAddress.Loopback, 0);
+			holder.Start();
+			ProxyServer proxy = ProxyServer.startLocalServer();
+			try
+			{
+				bool restarted = true;
+				Thread restart = new Thread(delegate() { restarted = proxy.restart(((IPEndPoint)holder.LocalEndpoint).Port); });
+				restart.IsBackground = true;
+				restart.Start();
+				Assert.True(restart.Join(60000));
+				Assert.False(restarted);
+				Assert.False(proxy.Started);
+			}
+			finally
+			{
+				proxy.Dispose();
+				holder.Stop();
+			}
+		}
+
+		[Fact]
+		public void readUntilFindsAStopWhoseStartRepeats()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			using (TcpClient client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+			{
+				Socket s = listener.AcceptSocket();
+				client.Client.Send(Encoding.ASCII.GetBytes("xaaabyz"));
+				client.Client.Shutdown(SocketShutdown.Send);
+				SocketBufferedReader reader = new SocketBufferedReader(ref s);
+				Assert.Equal("xaaab", Encoding.ASCII.GetString(reader.readUntil("aab")));
+				s.Close();
+			}
+			listener.Stop();
+		}
+
+		[Fact]
+		public void browserRequestFromAWebRequestKeepsItsHeadersAndCookies()
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1/form");
+			request.Method = "POST";
+			request.ContentType = "text/plain";
+			request.Referer = "http://127.0.0.1/";
+			request.CookieContainer = new CookieContainer();
+			request.CookieContainer.Add(new Cookie("id", "1", "/", "127.0.0.1"));
+			BrowserRequest b = BrowserRequest.create(request, (byte[])null);
+
+			Assert.Equal("1", b.Cookies["id"]);
+			string head = b.createRequestToUrlHost();
+			Assert.Contains(": text/plain\r\n", head);
+			Assert.Contains("Referer: http://127.0.0.1/\r\n", head);
+			Assert.Contains("Cookie: id=1", head);
 		}
 	}
 }

@@ -6,7 +6,10 @@ using System.Windows.Forms;
 using CCCore;
 using Data;
 using Display;
+using Display.ConfigurationGroup;
+using Display.FilterLists;
 using Display.SessionSettings;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
@@ -148,6 +151,10 @@ namespace Tests
 				settings.expirationTimeSpan = ExpirationTimeSpan.ONE_WEEK;
 				Assert.Equal(ExtCookieAction.ACCEPT, decide("unlisted.example", DateTime.Now.AddDays(2)));
 				Assert.Equal(ExtCookieAction.REJECT, decide("unlisted.example", DateTime.Now.AddDays(30)));
+
+				// the first day of the third month ahead is more than a month away, whatever today's day
+				settings.expirationTimeSpan = ExpirationTimeSpan.ONE_MONTH;
+				Assert.Equal(ExtCookieAction.REJECT, decide("unlisted.example", new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(3)));
 			}
 		}
 
@@ -186,6 +193,59 @@ namespace Tests
 				Assert.Equal(new bool[]{true, false}, chosen);
 			}
 			unlistLocal();
+		}
+
+		[Fact]
+		public void deletingAnEntryLoadedAtStartTakesItOffThePanel()
+		{
+			ArrayList shown = new ArrayList();
+			session.GUI.Invoke(new MethodInvoker(delegate
+			{
+				((ListBox)find(session.GUI, typeof(ListBox), null)).SelectedIndex = 1;
+				Control panel = find(session.GUI, typeof(ListsGroup), null);
+				ListBox accepts = (ListBox)find(panel, typeof(ListBox), null);
+				foreach (object item in accepts.Items)
+					if (item.ToString() == RunningSession.LISTED)
+						accepts.SelectedItem = item;
+				((Button)find(panel, typeof(Button), "Delete")).PerformClick();
+				foreach (object item in accepts.Items)
+					shown.Add(item.ToString());
+			}));
+			bool listed = Array.IndexOf(session.FilterLists.getAccepts(), CookieAddress.parse(RunningSession.LISTED)) >= 0;
+			session.FilterLists.addAccept(CookieAddress.parse(RunningSession.LISTED));
+			Assert.False(listed);
+			Assert.DoesNotContain(RunningSession.LISTED, shown.ToArray());
+		}
+
+		[Fact]
+		public void startWithWindowsIsSetForThisUser()
+		{
+			using (new KeptSettings(session.Settings, "windowsStart", "manualStart"))
+			{
+				RadioButton[] start = new RadioButton[2];
+				session.GUI.Invoke(new MethodInvoker(delegate
+				{
+					foreach (Control c in find(session.GUI, typeof(ConfigGroup), null).Controls)
+						if (c is GroupBox && find(c, typeof(RadioButton), null) != null)
+						{
+							start[0] = (RadioButton)c.Controls[0];
+							start[1] = (RadioButton)c.Controls[1];
+						}
+					start[0].Checked = true;
+				}));
+				Assert.Contains(Application.ExecutablePath, runValues().ToArray());
+				session.GUI.Invoke(new MethodInvoker(delegate { start[1].Checked = true; }));
+				Assert.DoesNotContain(Application.ExecutablePath, runValues().ToArray());
+			}
+		}
+
+		private static ArrayList runValues()
+		{
+			ArrayList values = new ArrayList();
+			using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+				foreach (string name in run.GetValueNames())
+					values.Add(run.GetValue(name));
+			return values;
 		}
 
 		[Fact]

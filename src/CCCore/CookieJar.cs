@@ -400,26 +400,31 @@ namespace CCCore
 			// Every read and write of jar goes through this one mutex, so the array is never seen
 			// half-reset.
 			jar_mutex.WaitOne();
-			switch (accessType)
+			try
 			{
-				case JAR_ACTION.INSERT:
-					addToJar((TLSCookie) input, action);
-					break;
-				case JAR_ACTION.GET_COOKIES:
-					output = getCookiesFromJar(action, type);
-					break;
-				case JAR_ACTION.GET_COUNT:
-					// This resolves to the private int overload, not the public enum one, so it
-					// does not try to reenter the mutex.
-					output = getCookieCount(action, type);
-					break;
-				case JAR_ACTION.EMPTY:
-					emptyJar();
-					break;
+				switch (accessType)
+				{
+					case JAR_ACTION.INSERT:
+						addToJar((TLSCookie) input, action);
+						break;
+					case JAR_ACTION.GET_COOKIES:
+						output = getCookiesFromJar(action, type);
+						break;
+					case JAR_ACTION.GET_COUNT:
+						// This resolves to the private int overload, not the public enum one, so it
+						// does not try to reenter the mutex.
+						output = getCookieCount(action, type);
+						break;
+					case JAR_ACTION.EMPTY:
+						emptyJar();
+						break;
+				}
 			}
-			// An exception in a branch skips this release and leaves the mutex held by this
-			// thread.
-			jar_mutex.ReleaseMutex();
+			finally
+			{
+				// Released even when a branch throws, so no other thread is left waiting on the jar.
+				jar_mutex.ReleaseMutex();
+			}
 			return output;
 		}
 

@@ -79,11 +79,11 @@ namespace CCCore {
 
                             DateTime expDate = cookie.getExpDate();
                             TimeSpan timeSpan = expDate.Subtract(now);
-                            action = timeSpan.TotalDays < 31 ? Data.ExtCookieAction.ACCEPT : action;
-                            // Between 28 and 31 days the month length decides. For example, from
+                            action = timeSpan.TotalDays < 28 ? Data.ExtCookieAction.ACCEPT : action;
+                            // From 28 days to under 32 the month length decides. For example, from
                             // 15 Feb to 15 Mar is 28 days; the months differ, but now.Day >=
                             // expDate.Day (15 >= 15), so the cookie counts as within one month.
-                            if ((int)action == (int)Data.ExtCookieAction.NONE && timeSpan.TotalDays >= 28) action = now.Month == expDate.Month || now.Day >= expDate.Day ? Data.ExtCookieAction.ACCEPT : action;
+                            if (timeSpan.TotalDays >= 28 && timeSpan.TotalDays < 32) action = now.Month == expDate.Month || now.Day >= expDate.Day ? Data.ExtCookieAction.ACCEPT : action;
                             break;
                     }
                 }
@@ -116,7 +116,8 @@ namespace CCCore {
                 // "<scripts" from matching. If a document ends exactly after "<script", this index
                 // is out of range.
                 if(html[index+7+offset]==' '||html[index+7+offset]=='>') {
-                    int endScriptIndex = lowerHtml.IndexOf("</script>",index+1+offset);
+                    // lowerHtml is never changed, so its positions need no offset.
+                    int endScriptIndex = lowerHtml.IndexOf("</script>",index+1);
                     // A script with no closing tag gets length 0 and is skipped.
                     int length = (endScriptIndex==-1)?0:endScriptIndex-index;
                     if(length>0) {
@@ -134,44 +135,47 @@ namespace CCCore {
                         }
                         //add the old document variations back in
                         Array.Copy(documents,0,docVariations,documents.Length*windows.Length,documents.Length);
-                        //search for occurrances of all the documents
-                        for(int n=0;n<documents.Length;n++) {
-                            string doc = documents[n] + ".cookie";
+                        //search for occurrances of all the document variations in text order, so that
+                        //offset counts only the wraps made ahead of each write
+                        SortedList cookieList = new SortedList();
+                        for(int n=0;n<docVariations.Length;n++) {
+                            string doc = docVariations[n] + ".cookie";
                             doc = doc.ToLower();
                             //search for all <doc>.cookie occurances
-                            int[] positions = Util.StringUtil.indexPositions(script,doc);
-                            foreach(int pos in positions) {
-                                int prevNonWS = Util.StringUtil.previousIndexOfAnyOtherThan(script,pos,WS);
-                                int nextNonWS = Util.StringUtil.indexOfAnyOtherThan(script,pos+doc.Length-1,WS);
-                                char prev = prevNonWS==-1 ? '\0' : script[prevNonWS];
-                                char next = nextNonWS==-1 ? '\0' : script[nextNonWS];
-                                char nextNext = (nextNonWS==-1) || nextNonWS>=(script.Length-1) ? '\0' : script[nextNonWS+1];
-                                // A write is assumed only when a statement boundary comes before
-                                // it and a single '=' follows, so reads and "==" comparisons stay
-                                // untouched.
-                                if(Array.IndexOf(markers,prev)>=0&&next=='='&&nextNext!='=') {
-                                    int startCookie = pos;
-                                    int end = Util.StringUtil.unquotedIndexOfAny(script,pos,scriptCrossesWhenFound,true);
-                                    // The end is pulled back one character unless it is a ';', so
-                                    // the ';' ends up inside the comment and any other terminator
-                                    // stays outside it.
-                                    end-=(end==-1 || script[end]==';')?0:1;
-                                    end=end==-1?script.Length-1:end;
-                                    //set the true position starting points accounting for the fact that +4 chars will be added to each script for each line added
-                                    //AKA offset+X where X is the # of removed scripts so far
-
-                                    html = html.Insert(index+startCookie+offset,JS_BEGIN_COMMENT);
-                                    // The closing marker goes after the end character. The extra
-                                    // JS_END_COMMENT.Length makes up for the two characters just
-                                    // inserted by the opening marker, which has the same length.
-                                    html = html.Insert(index+end+1+JS_END_COMMENT.Length+offset,JS_END_COMMENT);
-                                    // Each wrap adds four characters, and every later position in
-                                    // this and later scripts moves by that much.
-                                    offset = offset+JS_BEGIN_COMMENT.Length+JS_END_COMMENT.Length;
-                                    numRemoved++;
-                                }//end if found marker and write in
-                            }//end positions interator
+                            foreach(int found in Util.StringUtil.indexPositions(script,doc)) cookieList.Add(found,doc);
                         }//end iterator for documents
+                        foreach(int pos in cookieList.Keys) {
+                            string doc = (string)cookieList[pos];
+                            int prevNonWS = Util.StringUtil.previousIndexOfAnyOtherThan(script,pos,WS);
+                            int nextNonWS = Util.StringUtil.indexOfAnyOtherThan(script,pos+doc.Length-1,WS);
+                            char prev = prevNonWS==-1 ? '\0' : script[prevNonWS];
+                            char next = nextNonWS==-1 ? '\0' : script[nextNonWS];
+                            char nextNext = (nextNonWS==-1) || nextNonWS>=(script.Length-1) ? '\0' : script[nextNonWS+1];
+                            // A write is assumed only when a statement boundary comes before
+                            // it and a single '=' follows, so reads and "==" comparisons stay
+                            // untouched.
+                            if(Array.IndexOf(markers,prev)>=0&&next=='='&&nextNext!='=') {
+                                int startCookie = pos;
+                                int end = Util.StringUtil.unquotedIndexOfAny(script,pos,scriptCrossesWhenFound,true);
+                                // The end is pulled back one character unless it is a ';', so
+                                // the ';' ends up inside the comment and any other terminator
+                                // stays outside it.
+                                end-=(end==-1 || script[end]==';')?0:1;
+                                end=end==-1?script.Length-1:end;
+                                //set the true position starting points accounting for the fact that +4 chars will be added to each script for each line added
+                                //AKA offset+X where X is the # of removed scripts so far
+
+                                html = html.Insert(index+startCookie+offset,JS_BEGIN_COMMENT);
+                                // The closing marker goes after the end character. The extra
+                                // JS_END_COMMENT.Length makes up for the two characters just
+                                // inserted by the opening marker, which has the same length.
+                                html = html.Insert(index+end+1+JS_END_COMMENT.Length+offset,JS_END_COMMENT);
+                                // Each wrap adds four characters, and every later position in
+                                // this and later scripts moves by that much.
+                                offset = offset+JS_BEGIN_COMMENT.Length+JS_END_COMMENT.Length;
+                                numRemoved++;
+                            }//end if found marker and write in
+                        }//end positions interator
                     }//end if script is closed
                 }//end if a valid char is in the scripting tag
             }//end looping script tags
@@ -488,7 +492,10 @@ namespace CCCore {
             int offset = 0;
             int[] scripts = Util.StringUtil.indexPositions(lowerHtml,"<script",false);
             int numRemoved = 0;
+            int removedTo = 0;
             for(int j=0;j<scripts.Length;j++) {
+                // A tag inside a script already removed, e.g. in a write string, went with it.
+                if(scripts[j]<removedTo) continue;
                 // offset is zero or negative, so each tag position found in the original text is
                 // shifted back by what has already been removed.
                 int index = scripts[j]+offset;
@@ -505,6 +512,7 @@ namespace CCCore {
                         // lowerHtml is trimmed in step with html so that later IndexOf calls stay
                         // aligned with it.
                         lowerHtml = lowerHtml.Remove(index,length);
+                        removedTo = scripts[j]+length;
                         offset-=length;
                         numRemoved++;
                     }//end if script is closed

@@ -197,6 +197,8 @@ namespace CCCore{
 	    // check options.
 	    if(resp[0]){
 	      BrowserUtil.closeIE();
+	      // The proxy is set while the browser is closed, so it starts with it.
+	      internet_explorer.setProxy(proxy.Address,proxy.Port);
 	      BrowserUtil.startIE();
 	    }
 	    if(resp[1]) settings.windowsStart = true;
@@ -314,75 +316,77 @@ namespace CCCore{
 	
 	//avoid a race condition
 	response_mutex.WaitOne();
-	for (int i = 0; i < cookies.Length; i++){
-	  System.Net.Cookie curr = cookies[i];
-	  ClassifiedCookie cc = ClassifiedCookie.fromDotNetCookie(curr,br.Uri.Host);
-	  try{
-	    ExtCookieAction act = CookieProcessor.processTLSCookie(cc,this);
-	    //let the user see the name, we need to apply the action
-	    if ( act == ExtCookieAction.PROMPT ){
-	      if ( names == null ) {
-		//lazy initialize when we really need this...
-		interesting= new ArrayList();
-		names = new ArrayList();
+	try{
+	  for (int i = 0; i < cookies.Length; i++){
+	    System.Net.Cookie curr = cookies[i];
+	    ClassifiedCookie cc = ClassifiedCookie.fromDotNetCookie(curr,br.Uri.Host);
+	    try{
+	      ExtCookieAction act = CookieProcessor.processTLSCookie(cc,this);
+	      //let the user see the name, we need to apply the action
+	      if ( act == ExtCookieAction.PROMPT ){
+		if ( names == null ) {
+		  //lazy initialize when we really need this...
+		  interesting= new ArrayList();
+		  names = new ArrayList();
+		}
+		interesting.Add(cc);
+		names.Add(curr);
+	      }else{
+		//just add it to the jar and do some final processing
+		jar.insertCookie(cc,act);
+		if ( act == ExtCookieAction.REJECT ){
+		  //remove from the clients jar
+		  curr.Expires = DateTime.MinValue;
+		  curr.Discard = false;
+		  //mark that at least 1 cookie has been deleted
+		  serverMod = true;
+		}
+		//if the server issued cookie is being accepted as session only
+		//disallow expires
+		curr.Discard = act==ExtCookieAction.SESSION_ONLY?true:curr.Discard;
 	      }
-	      interesting.Add(cc);
-	      names.Add(curr);
-	    }else{
-	      //just add it to the jar and do some final processing
-	      jar.insertCookie(cc,act);
-	      if ( act == ExtCookieAction.REJECT ){
-		//remove from the clients jar
-		curr.Expires = DateTime.MinValue;
-		curr.Discard = false;
-		//mark that at least 1 cookie has been deleted
-		serverMod = true;
-	      }
-	      //if the server issued cookie is being accepted as session only
-	      //disallow expires
-	      curr.Discard = act==ExtCookieAction.SESSION_ONLY?true:curr.Discard;
-	    }
-	  }catch(Exception){
-	    //there was a problem disarming the cookie (filter list was buggy say)
-	    //we _NEVER_ want to fail open, reject the cookie!
-	    jar.insertCookie(cc,ExtCookieAction.REJECT);
-	    //remove the expires element whilst sending it back
-	    curr.Expires = DateTime.MinValue;
-	    curr.Discard = false;
-	    serverMod = true;
-	  }
-	}
-	//process the interesting looking cookies
-	if ( names != null ) {
-	  ClassifiedCookie[] ints = new ClassifiedCookie[(uint)interesting.Count];
-	  //copy it over
-	  interesting.CopyTo(ints);
-	  ExtendedPromptDialog ed = new ExtendedPromptDialog(ints,this);
-	  ExtCookieAction[] potential_actions = ed.getResponse();
-	  for (int i = 0; i < potential_actions.Length; i ++ ){
-	    // Actions come back in the same order as the cookies passed in, so index i lines up with
-	    // interesting and names.
-	    TLSCookie ci = (TLSCookie)interesting[i];
-	    ExtCookieAction ea = potential_actions[i];
-	    jar.insertCookie(ci,ea);
-	    // Prompt answers go to the session-only manager, not the persisted lists, so they are not
-	    // saved to the list files.
-	    promptedManager.add(ci.Address,ea);
-	    if ( ea == ExtCookieAction.SESSION_ONLY ) {
-	      //this cookie has been accepted for the session only.
-	      System.Net.Cookie curr = (System.Net.Cookie)names[i];
-	      curr.Discard = true;
-	    }else if ( ea != ExtCookieAction.ACCEPT ){
-	      //remove the cookie for real
-	      System.Net.Cookie curr = (System.Net.Cookie)names[i];
-	      curr.Expires = System.DateTime.MinValue;
+	    }catch(Exception){
+	      //there was a problem disarming the cookie (filter list was buggy say)
+	      //we _NEVER_ want to fail open, reject the cookie!
+	      jar.insertCookie(cc,ExtCookieAction.REJECT);
+	      //remove the expires element whilst sending it back
+	      curr.Expires = DateTime.MinValue;
 	      curr.Discard = false;
 	      serverMod = true;
 	    }
 	  }
+	  //process the interesting looking cookies
+	  if ( names != null ) {
+	    ClassifiedCookie[] ints = new ClassifiedCookie[(uint)interesting.Count];
+	    //copy it over
+	    interesting.CopyTo(ints);
+	    ExtendedPromptDialog ed = new ExtendedPromptDialog(ints,this);
+	    ExtCookieAction[] potential_actions = ed.getResponse();
+	    for (int i = 0; i < potential_actions.Length; i ++ ){
+	      // Actions come back in the same order as the cookies passed in, so index i lines up with
+	      // interesting and names.
+	      TLSCookie ci = (TLSCookie)interesting[i];
+	      ExtCookieAction ea = potential_actions[i];
+	      jar.insertCookie(ci,ea);
+	      // Prompt answers go to the session-only manager, not the persisted lists, so they are not
+	      // saved to the list files.
+	      promptedManager.add(ci.Address,ea);
+	      if ( ea == ExtCookieAction.SESSION_ONLY ) {
+		//this cookie has been accepted for the session only.
+		System.Net.Cookie curr = (System.Net.Cookie)names[i];
+		curr.Discard = true;
+	      }else if ( ea != ExtCookieAction.ACCEPT ){
+		//remove the cookie for real
+		System.Net.Cookie curr = (System.Net.Cookie)names[i];
+		curr.Expires = System.DateTime.MinValue;
+		curr.Discard = false;
+		serverMod = true;
+	      }
+	    }
+	  }
+	}finally{
+	  response_mutex.ReleaseMutex();
 	}
-	
-	response_mutex.ReleaseMutex();
 	//see if the icon needs to be changed
 	if ( serverMod ){
 	  main_form.changeIconState(IconState.DOWN);

@@ -38,7 +38,7 @@ namespace Data
 			cookie_name = ((cookiename == null || cookiename.Length <= 0))?null:cookiename;
 			// The level is computed once here; host and name never change afterwards, so it stays
 			// valid.
-			specific_level = determineSpecificLevel(hostname, cookiename);
+			specific_level = determineSpecificLevel(hostname, cookie_name);
 		}
 
 		/// <summary>
@@ -122,9 +122,8 @@ namespace Data
 
 		public override bool Equals(System.Object o)
 		{
-			// Equality rests on string hash codes, so two different addresses whose ToString
-			// hashes collide compare as equal, and so would any other object with the same hash.
-			return o != null && GetHashCode() == o.GetHashCode();
+			// Two addresses are equal when their texts are, the text GetHashCode is taken from.
+			return o is CookieAddress && ToString().Equals(o.ToString());
 		}
 
 		public override int GetHashCode()

@@ -114,7 +114,7 @@ namespace Data
                 sb.Append("; expires=");
                 // Written in UTC with a literal GMT suffix, whatever the local time zone of
                 // exp_date.
-                sb.Append(exp_date.ToUniversalTime().ToString("dddd, dd-MM-yyyy HH:mm:ss G'M'T"));
+                sb.Append(exp_date.ToUniversalTime().ToString(Constants.COOKIE_DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture));
             }
             if (path.Length > 0)
             {

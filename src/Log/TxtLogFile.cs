@@ -4,7 +4,7 @@ using System.Text;
 
 namespace Log
 {
-    public class TxtLogFile //manages the appending of text to a log.txt file
+    public class TxtLogFile : IDisposable //manages the appending of text to a log.txt file
     {
         /// <summary>
         /// Relative to the process's current working directory, not the executable's folder.
@@ -31,6 +31,12 @@ namespace Log
         }
         ~TxtLogFile() //destructor
         {
+        }
+
+        //closes the log file, so its handle is released and the same name can be opened again
+        public void Dispose()
+        {
+            this.closeStreamWriter(this.writer);
         }
 
         public String getFilename()

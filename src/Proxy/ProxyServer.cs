@@ -17,6 +17,7 @@ namespace Proxy
 		/// </summary>
 		private const int SERVER_RETRY = 1000;			// the maximum number of port iterations to find a server socket
 		private const int START_PORT = 5555;			// the default proxy port
+		private const int RESTART_RETRY = 100;			// the most rebind attempts, about a second, before restart gives up
 
 		private int port;								// the proxy port
 
@@ -90,8 +91,10 @@ namespace Proxy
 		{
 			if(Started)
 			{
-				// Stopping the listener first makes a blocked AcceptSocket in run() throw, so the
-				// thread is not left waiting inside an accept when it is aborted.
+				// A suspended thread cannot be aborted, so it is resumed first. Stopping the
+				// listener then makes a blocked AcceptSocket in run() throw, so the thread is not
+				// left waiting inside an accept when it is aborted.
+				resume();
 				server_socket.Stop();
 				server_thread.Abort();
 				server_socket = null;
@@ -288,8 +291,10 @@ namespace Proxy
 			if(Started)
 			{
 				bool ok = false;
-				// Same order as Dispose: stop the listener, then abort the accept thread, before
-				// clearing both fields so Started becomes false.
+				int tries = 0;
+				// Same order as Dispose: resume, stop the listener, then abort the accept thread,
+				// before clearing both fields so Started becomes false.
+				resume();
 				server_socket.Stop();
 				server_thread.Abort();
 				server_socket = null;
@@ -299,7 +304,8 @@ namespace Proxy
 				// again from zero after a restart.
 				queue = new RequestQueue();
 				
-				// delay till the server's initialized
+				// delay till the server's initialized, giving up after RESTART_RETRY more tries when
+				// another program holds the port; the server is then left stopped
 				do
 				{
 					Thread.Sleep(5);
@@ -309,14 +315,15 @@ namespace Proxy
 					GC.WaitForPendingFinalizers();
 					ok = initialize();
 				}
-				while(!ok);
+				while(!ok && tries++ < RESTART_RETRY);
 
-				ReflectionUtil.getMethodValues(
-					(IProxyStateListener[])stateListeners.ToArray(typeof(IProxyStateListener)),
-					"proxyRestarted",
-					new object[]{this}
-				);
-				b = true;
+				if(ok)
+					ReflectionUtil.getMethodValues(
+						(IProxyStateListener[])stateListeners.ToArray(typeof(IProxyStateListener)),
+						"proxyRestarted",
+						new object[]{this}
+					);
+				b = ok;
 			}
 			server_mutex.ReleaseMutex();
 			return b;

@@ -16,7 +16,7 @@ namespace Proxy
 		private Thread thread;						// the running thread that empties old requests
 		private int delay;							// amount of time to delay per iteration/cleanup
 		/// <summary>
-		/// add() and this class's counters are not guarded by it.
+		/// The counters are read without it.
 		/// </summary>
 		private Mutex queue_mutex;					// synchronizes all queue functions -- should be anywhere that
 													// mods the queue
@@ -67,6 +67,8 @@ namespace Proxy
 		{
 			if(Started)
 			{
+				// A suspended thread cannot be aborted, so it is resumed first.
+				resume();
 				ThreadState ts = thread.ThreadState;
 				ThreadState kill = ThreadState.Unstarted | ThreadState.Stopped;
 				// Only true when neither Unstarted nor Stopped is set.
@@ -93,10 +95,11 @@ namespace Proxy
 		/// </summary>
 		public void add(ServiceHttpRequest sr)
 		{	
-			// Not under queue_mutex, so it relies on the caller holding its own lock while the
-			// cleanup thread sweeps.
+			// Under queue_mutex, so it never changes the list while the cleanup thread sweeps it.
+			queue_mutex.WaitOne();
 			queue.Add(sr);		
 			queuedCount++;
+			queue_mutex.ReleaseMutex();
 		}
 
 		/// <summary>

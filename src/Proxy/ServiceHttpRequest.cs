@@ -321,10 +321,10 @@ namespace Proxy{
       this.completed = true;
       //cleanup
       try{
-	if ( toHost != null && toHost.Connected ) toHost.Close();
+	if ( toHost != null ) toHost.Close();
       }catch (Exception){}
       try{
-	if ( incoming.Connected ) incoming.Close();
+	incoming.Close();
       }catch (Exception){}
     }
 
@@ -340,7 +340,12 @@ namespace Proxy{
       IPAddress add = using_chain ? Dns.Resolve(chain.Address.Host).AddressList[0] : Dns.Resolve(request.Uri.Host).AddressList[0];   
       IPEndPoint ep = using_chain ? new IPEndPoint(add,chain.Address.Port) : new IPEndPoint(add,request.Uri.Port);
       h = new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
-      h.Connect(ep);
+      try{
+	h.Connect(ep);
+      }catch (SocketException){
+	h.Close();
+	throw;
+      }
       return h;
     }
 

@@ -632,7 +632,7 @@ namespace Util
 
 				{
 
-					// if the array is sorted, then we just want the first value
+					// if the array is sorted, then we just want the last value
 
 					// smaller than us
 
@@ -640,11 +640,9 @@ namespace Util
 
 					{
 
-						// When sorted, the first matching index wins and setting i to a.Length
-						// stops the loop, so no later element is examined.
+						// When sorted, the matching elements come first, so each later match is
+						// closer and takes the place of the one before.
 						min = i;
-
-						i = a.Length;
 
 					}
 

@@ -42,7 +42,7 @@ namespace Util
 
 			reader.BaseStream.Position = position;
 
-			char[] chars = new char[reader.BaseStream.Length-reader.BaseStream.Position];
+			char[] chars = new char[length];
 
 			for (int i=0; i<length; i++)
 
@@ -50,8 +50,7 @@ namespace Util
 
 			reader.Close();
 
-			// Returns null when nothing remains after position or when the first character read is
-			// '\0'.
+			// Returns null when length is 0 or when the first character read is '\0'.
 			if (chars.Length == 0 || chars[0] == 0)
 
 				return null;
@@ -75,8 +74,8 @@ namespace Util
 
 
 		/// <summary>
-		/// BinaryWriter.Write(string) prefixes a 7-bit encoded length. Dropping exactly one byte
-		/// only works while the encoded text is under 128 bytes. For example, "abc" is written as
+		/// BinaryWriter.Write(string) prefixes a 7-bit encoded length, one byte for each 7 bits, so
+		/// every byte ahead of the encoded text is dropped. For example, "abc" is written as
 		/// 03 61 62 63 and 61 62 63 is returned.
 		/// </summary>
 		public static byte[] convertToBinary(string text, Encoding type)
@@ -93,15 +92,17 @@ namespace Util
 
 
 
-			// remove the length byte
+			// remove the length bytes
 
 			byte[] bytes = mem.ToArray();
 
-			byte[] real_bytes = new byte[bytes.Length-1];
+			int prefix = bytes.Length-type.GetByteCount(text);
+
+			byte[] real_bytes = new byte[bytes.Length-prefix];
 
 
 
-			Array.Copy(bytes, 1, real_bytes, 0, bytes.Length-1);
+			Array.Copy(bytes, prefix, real_bytes, 0, bytes.Length-prefix);
 
 
 

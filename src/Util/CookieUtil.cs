@@ -13,6 +13,7 @@ namespace Util
 
         private const string PATH_TEXT = "path";
         private const string DOMAIN_TEXT = "domain";
+        private const string SECURE_TEXT = "secure";
 
         public const string NAMELESS_COOKIE_ID = "yep_this_is_a_hack__delete_me";
 
@@ -90,10 +91,9 @@ namespace Util
                         name = NAMELESS_COOKIE_ID; // to be renamed later on...
                         value = crumbs[0];
                     }
-                    else if (i == tokens.Length - 1) // a trailing flag marks the cookie as secure
+                    else if (token.TrimEnd().ToLower().Equals(SECURE_TEXT)) // the secure flag, wherever it stands
                     {
-                        // Any bare token in last place sets Secure, whatever its text; bare tokens
-                        // elsewhere are ignored.
+                        // Other bare tokens, such as HttpOnly, are ignored.
                         secure = true;
                     }
                 }

@@ -154,6 +154,7 @@ namespace Browsers.IE
 				catch
 				{
 					this.active_connection = false;
+					if (rk != null) rk.Close();
 				}
 			}
 		}

@@ -39,8 +39,9 @@ namespace Browsers.IE
 
 			if (CACHE_PATTERN==null)
 			{
-				RegistryKey masterKey = Registry.CurrentUser.OpenSubKey(PATTERN_PATH, true);
+				RegistryKey masterKey = Registry.CurrentUser.OpenSubKey(PATTERN_PATH);
 				string cachePrefix = (masterKey==null)?null:(string)masterKey.GetValue("CachePrefix");
+				if (masterKey!=null) masterKey.Close();
 				// Falls back to "cookie:" when the registry key or its CachePrefix value is
 				// missing.
 				CACHE_PATTERN = (cachePrefix==null)?"cookie:":cachePrefix;

@@ -320,30 +320,35 @@ namespace CCCore.Ext
 		private object accessJar(JAR_ACTION accessType, int action, int type, object input) 
 		{
 			object retValue = null;
-			// WaitOne and ReleaseMutex are not in try/finally. An exception inside the switch
-			// leaves the mutex held by this thread.
+			// Released in finally, so an exception inside the switch never leaves the mutex held.
 			jar_mutex.WaitOne();
-			switch(accessType) 
+			try
 			{
-				case JAR_ACTION.INSERT:
-					// Throws InvalidCastException if input is not a TLSCookie. A null input is
-					// skipped in addToJar.
-					addToJar((TLSCookie)input, action);
-					break;
+				switch(accessType) 
+				{
+					case JAR_ACTION.INSERT:
+						// Throws InvalidCastException if input is not a TLSCookie. A null input is
+						// skipped in addToJar.
+						addToJar((TLSCookie)input, action);
+						break;
 
-				case JAR_ACTION.GET_COOKIES:
-					retValue = getCookiesFromJar(action, type);
-					break;
+					case JAR_ACTION.GET_COOKIES:
+						retValue = getCookiesFromJar(action, type);
+						break;
 
-				case JAR_ACTION.GET_COUNT:
-					retValue = getCookieCount(action, type);
-					break;
+					case JAR_ACTION.GET_COUNT:
+						retValue = getCookieCount(action, type);
+						break;
 
-				case JAR_ACTION.EMPTY:
-					emptyJar();
-					break;
+					case JAR_ACTION.EMPTY:
+						emptyJar();
+						break;
+				}
 			}
-			jar_mutex.ReleaseMutex();
+			finally
+			{
+				jar_mutex.ReleaseMutex();
+			}
 
 			return retValue;
 

@@ -345,6 +345,7 @@ namespace Display.ConfigurationGroup
 			dialogBox.Title = "Browse to a Netscape PREFS.JS file...";
 			dialogBox.Filter = "Netscape Prefs.js (prefs.js) | prefs.js";
 			dialogBox.ShowDialog();
+			dialogBox.Dispose();
 		}
 
 		// Called to add a new netscape path to the list if its not a duplicate
@@ -431,13 +432,14 @@ namespace Display.ConfigurationGroup
 		private void startWindowsRadioButton_CheckedChanged(object sender, EventArgs e)
 		{		
 			session.Settings.windowsStart = startWindowsRadioButton.Checked;
-			// The Run key is under HKEY_LOCAL_MACHINE and is opened for writing, so it affects
-			// every user on the machine.
-			RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run",true);
+			// The Run key is this user's, like the setting itself, so no administrator rights are
+			// needed; CreateSubKey opens it for writing, creating it if missing.
+			RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
 			// Both paths use the value name "Cookie Crusher". Passing false to DeleteValue means a
 			// missing value raises no error.
 			if (startWindowsRadioButton.Checked) key.SetValue("Cookie Crusher",Application.ExecutablePath);
 			else key.DeleteValue("Cookie Crusher",false);
+			key.Close();
 		}
 		private void startManualRadioButton_CheckedChanged(object sender, EventArgs e)
 		{

@@ -296,16 +296,17 @@ namespace Display.FilterLists {
 			rejectDeleteButton.Click += new EventHandler(rejectDeleteButton_Click);
 
 			// -------------------------------------------------------------
-			// Load the current filter list entries into the list boxes
+			// Load the current filter list entries into the list boxes, in the same text form
+			// that filterLists_ItemAdded adds and filterLists_ItemRemoved removes
 
 			CookieAddress[] accepts = lm.getAccepts();
-			acceptListBox.Items.AddRange(accepts);
+			acceptListBox.Items.AddRange(Array.ConvertAll(accepts, new Converter<CookieAddress, string>(convertAddressToString)));
 
 			CookieAddress[] rejectAddresses = lm.getRejects();
-			rejectListBox.Items.AddRange(rejectAddresses);
+			rejectListBox.Items.AddRange(Array.ConvertAll(rejectAddresses, new Converter<CookieAddress, string>(convertAddressToString)));
 
 			CookieAddress[] sessionOnlyAddresses = lm.getSessionOnly();
-			sessionListBox.Items.AddRange(sessionOnlyAddresses);
+			sessionListBox.Items.AddRange(Array.ConvertAll(sessionOnlyAddresses, new Converter<CookieAddress, string>(convertAddressToString)));
 
 			// Add this object to the ExtFilterManager
 			// so that the Observer Pattern can do the following:

@@ -454,12 +454,12 @@ namespace Display.SessionSettings
 				}
 				else if (menuItems[2].Checked)
 				{
-					address = (address.StartsWith("www")) ? address.Substring(4) : address;
+					address = (address.StartsWith("www.")) ? address.Substring(4) : address;
 					added[i] = new CookieAddress(new HostName("*." + address));
 				}
 				else if (menuItems[3].Checked)
 				{
-					address = (address.StartsWith("www")) ? address.Substring(4) : address;
+					address = (address.StartsWith("www.")) ? address.Substring(4) : address;
 					added[i] = new CookieAddress(new HostName("*." + address), items[i].SubItems[2].Text);
 				}
 			}

@@ -585,10 +585,13 @@ namespace Display.StoredCookies
 					if (delete[x] && items[x]!=null)
 						this.theView.Items.Remove(items[x]);
 			}
-			catch (Exception){}
+			catch (Exception ex)
+			{
+				MessageBox.Show("The cookies could not be deleted: " + ex.Message, "Delete Cookies", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 			finally
 			{
-				// Any exception from deleting is swallowed, and the total is recounted from the
+				// An exception from deleting is shown, and the total is recounted from the
 				// remaining rows either way.
 				this.setLabel(LabelType.TOTAL_COUNT, this.theView.Items.Count);
 				Cursor.Current = Cursors.Default;

@@ -548,8 +548,8 @@ namespace Proxy.Http
 
 		{
 
-			// A null request gives null. ContentType, Referer, Expect and TransferEncoding are not
-			// in request.Headers, so they are added by hand.
+			// A null request gives null. ContentType, Referer, Expect and TransferEncoding may
+			// already be in request.Headers, so they are set, not added.
 			BrowserRequest b_request = null;
 
 
@@ -586,7 +586,7 @@ namespace Proxy.Http
 
 				{
 
-					headers.Add("Content-type", request.ContentType);
+					headers.Set("Content-type", request.ContentType);
 
 				}
 
@@ -594,7 +594,7 @@ namespace Proxy.Http
 
 				{
 
-					headers.Add("Referer", request.Referer);
+					headers.Set("Referer", request.Referer);
 
 				}
 
@@ -602,7 +602,7 @@ namespace Proxy.Http
 
 				{
 
-					headers.Add("Expect", request.Expect);
+					headers.Set("Expect", request.Expect);
 
 				}
 
@@ -610,7 +610,7 @@ namespace Proxy.Http
 
 				{
 
-					headers.Add("Transfer-Encoding", request.TransferEncoding);
+					headers.Set("Transfer-Encoding", request.TransferEncoding);
 
 				}
 
@@ -629,6 +629,14 @@ namespace Proxy.Http
 				b_request = new BrowserRequest(method, version,request.RequestUri.ToString(), (body!=null) ? body : new byte[0]);
 
 				
+
+				// The Headers setter drops the Cookie headers, so their pairs go to Cookies first,
+				// split as parse does: "a=1; b=2" gives (a,1) and (b,2).
+				string[] cookie_headers = headers.GetValues("Cookie");
+				for (int k=0; cookie_headers != null && k<cookie_headers.Length; k++)
+					foreach (string pair in cookie_headers[k].Split(new char[] {';'}))
+						if (pair.IndexOf('=') > 0)
+							b_request.Cookies.Add(pair.Substring(0, pair.IndexOf('=')).TrimStart(), pair.Substring(pair.IndexOf('=') + 1).TrimEnd());
 
 				// place all the headers into this request
 

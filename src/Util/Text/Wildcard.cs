@@ -92,7 +92,7 @@ namespace Util.Text {
 			if(option == WildcardOption.CHAR_ARRAY)
 				throw(new ArgumentException("this constructor can't take CHAR_ARRAY as its option"));
 
-			this.wildcard = StringUtil.escapeString(wildcard, "()|[]");
+			this.wildcard = StringUtil.escapeString(wildcard, "()|[]^$");
 			this.option = option;
 			// GetHashCode on an enum returns its underlying value, so ALPHA (2) selects "A-Za-z".
 			fillIn = fillIns[option.GetHashCode()];
@@ -127,7 +127,7 @@ namespace Util.Text {
 			if(array_option.Length == 0)
 				throw(new ArgumentException("array_option must have a positive length"));
 
-			this.wildcard = StringUtil.escapeString(wildcard, "()|[]");
+			this.wildcard = StringUtil.escapeString(wildcard, "()|[]^$");
 			// The option is fixed to CHAR_ARRAY so getWildcardOption reports that a custom class
 			// is in use.
 			option = WildcardOption.CHAR_ARRAY;

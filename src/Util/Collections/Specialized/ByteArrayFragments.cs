@@ -140,11 +140,10 @@ namespace Util.Collections.Specialized
 			if(offset < 0 || offset >= bytes.Length) throw new ArgumentException("must be within the bounds of the byte array", "offset");
 			if(length <= 0) throw new ArgumentException("must be greater than 0", "length");
 			if(offset + length > bytes.Length) throw new ArgumentException("offset + length must be within the bounds of the byte array");
-			// These checks use the total byte count, so index is a byte position in the combined
-			// contents, not a fragment number.
-			if(index < 0 || index >= Length) throw new ArgumentException("must be within the bounds of the combined fragments", "index");
+			// This check uses the total byte count, so index is a byte position in the combined
+			// contents, not a fragment number; index Length appends.
+			if(index < 0 || index > Length) throw new ArgumentException("must be within the bounds of the combined fragments", "index");
 			if(length <= 0) throw new ArgumentException("must be greater than 0", " length");
-			if(index + length > Length) throw new ArgumentException("index + length must be within the bounds of the byte array");
 
 			if(index == Length)
 				addFragment(bytes, offset, length);
@@ -362,13 +361,14 @@ namespace Util.Collections.Specialized
 				}
 			}
 			
-			testIdx = -(minIdx - (int)fragments[OFFSET][i]);
+			// Where fragment i starts in the combined contents, the same reckoning as maxIndex.
+			testIdx = index - (minIdx - (int)fragments[OFFSET][i]);
 			tIdx = i;
 
 			while(maxIdx == -1 && tIdx < Count) {
 				int length2 = (int)fragments[LENGTH][tIdx];
-				if(testIdx + length2 >= maxIndex)
-					maxIdx = (int)fragments[OFFSET][i] + (maxIndex - testIdx);
+				if(testIdx + length2 > maxIndex)
+					maxIdx = (int)fragments[OFFSET][tIdx] + (maxIndex - testIdx);
 				else {
 					testIdx += length2;
 					tIdx++;

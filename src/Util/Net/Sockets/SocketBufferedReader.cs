@@ -76,6 +76,7 @@ namespace Util.Net.Sockets
 				}
 				catch (SocketException ex)
 				{
+					throw;
 				}
 			}
 
@@ -221,11 +222,13 @@ namespace Util.Net.Sockets
 						stopsIdx++)
 					{
 						byte[] stop = stops[stopsIdx];
-						byte test = (byte)(stop[off[stopsIdx]]);
-						// Advance on a match; on a mismatch, restart at 1 if this byte begins the
-						// stop, else 0. Only one byte of restart is kept, so a stop whose own
-						// prefix repeats (e.g. "aab" after "aaab") can be missed.
-						off[stopsIdx] = (bByte == test) ? off[stopsIdx] + 1 : ((bByte == stop[0]) ? 1 : 0);
+						// The new offset is the longest start of the stop that the bytes matched so
+						// far, then this byte, end with: one more on a match, else a shorter start,
+						// so "aab" after "aaa" keeps "aa".
+						int matched = off[stopsIdx], m = matched + 1;
+						while (m > 0 && !(stop[m - 1] == bByte && BitConverter.ToString(stop, 0, m - 1) == BitConverter.ToString(stop, matched - m + 1, m - 1)))
+							m--;
+						off[stopsIdx] = m;
 
 						// A completed stop sets cnt to the total byte count through the stop's
 						// last byte, e.g. 10 bytes already held plus offset 4 gives 15; that ends
