@@ -91,10 +91,10 @@ namespace Proxy
 		{
 			if(Started)
 			{
-				// A suspended thread cannot be aborted, so it is resumed first. Stopping the
-				// listener then makes a blocked AcceptSocket in run() throw, so the thread is not
-				// left waiting inside an accept when it is aborted.
-				resume();
+				// A suspended thread cannot be aborted, so it is resumed first; queue.Dispose does
+				// the same for its own. Stopping the listener then makes a blocked AcceptSocket in
+				// run() throw, so the thread is not left waiting inside an accept when it is aborted.
+				if(Suspended) server_thread.Resume();
 				server_socket.Stop();
 				server_thread.Abort();
 				server_socket = null;
@@ -294,7 +294,7 @@ namespace Proxy
 				int tries = 0;
 				// Same order as Dispose: resume, stop the listener, then abort the accept thread,
 				// before clearing both fields so Started becomes false.
-				resume();
+				if(Suspended) server_thread.Resume();
 				server_socket.Stop();
 				server_thread.Abort();
 				server_socket = null;

@@ -16,7 +16,7 @@ namespace Proxy
 		private Thread thread;						// the running thread that empties old requests
 		private int delay;							// amount of time to delay per iteration/cleanup
 		/// <summary>
-		/// The counters are read without it.
+		/// Guards the list and the counters changed with it; the counters are read without it.
 		/// </summary>
 		private Mutex queue_mutex;					// synchronizes all queue functions -- should be anywhere that
 													// mods the queue
