@@ -68,15 +68,15 @@ namespace Browsers.IE
                     // A non-numeric or out-of-range line throws here, and no cookies are returned
                     // for this file.
                     int c_other = Convert.ToInt32(cookie_info[3]);
-                    // Each date spans two unsigned lines, passed to convertFiletime in file order.
-                    uint l_creation = Convert.ToUInt32(cookie_info[4]);
-                    uint h_creation = Convert.ToUInt32(cookie_info[5]);
-                    uint l_expire = Convert.ToUInt32(cookie_info[6]);
-                    uint h_expire = Convert.ToUInt32(cookie_info[7]);
+                    // Each date spans two unsigned lines: the expiry on lines 5-6, the creation on lines 7-8.
+                    uint l_creation = Convert.ToUInt32(cookie_info[6]);
+                    uint h_creation = Convert.ToUInt32(cookie_info[7]);
+                    uint l_expire = Convert.ToUInt32(cookie_info[4]);
+                    uint h_expire = Convert.ToUInt32(cookie_info[5]);
 
                     DateTime creation_date = DateUtil.convertFiletime(l_creation, h_creation);
                     DateTime exp_date = DateUtil.convertFiletime(l_expire, h_expire);
-                    IECookie cookie = new IECookie(c_domain, c_path, c_name, c_value, exp_date, creation_date, c_other);
+                    IECookie cookie = new IECookie(c_domain, c_path, c_name, c_value, creation_date, exp_date, c_other);
                     // Put this into a temporary array
                     cookies.Add(cookie);
                 }
@@ -125,17 +125,17 @@ namespace Browsers.IE
                 // Unlike readCookies, a missing path here becomes "" rather than "/".
                 string c_path = slash_index > 0 ? cookie_info[2].Substring(slash_index) : "";
                 int c_other = Convert.ToInt32(cookie_info[3]);
-                uint l_creation = Convert.ToUInt32(cookie_info[4]);
-                uint h_creation = Convert.ToUInt32(cookie_info[5]);
+                uint l_creation = Convert.ToUInt32(cookie_info[6]);
+                uint h_creation = Convert.ToUInt32(cookie_info[7]);
 
                 DateTime creation_date = DateUtil.convertFiletime(l_creation, h_creation);
 
-                uint l_expire = Convert.ToUInt32(cookie_info[6]);
-                uint h_expire = Convert.ToUInt32(cookie_info[7]);
+                uint l_expire = Convert.ToUInt32(cookie_info[4]);
+                uint h_expire = Convert.ToUInt32(cookie_info[5]);
 
                 DateTime exp_date = DateUtil.convertFiletime(l_expire, h_expire);
 
-                ClassifiedCookie cookie = new IECookie(c_domain, c_path, c_name, c_value, exp_date, creation_date, c_other);
+                ClassifiedCookie cookie = new IECookie(c_domain, c_path, c_name, c_value, creation_date, exp_date, c_other);
                 // Put this into a temporary array
                 cookies.Add(cookie);
 
@@ -159,8 +159,8 @@ namespace Browsers.IE
                 // Turn a cookie into the right text file cookie format
                 for (int i = 0; i < cookies.Length; i++)
                 {
-                    DateTime creation_date = cookies[i].getExpDate();
-                    DateTime exp_date = cookies[i].getCreationDate();
+                    DateTime creation_date = cookies[i].getCreationDate();
+                    DateTime exp_date = cookies[i].getExpDate();
                     uint[] creation = DateUtil.convertDatetime(creation_date);
                     uint[] expire = DateUtil.convertDatetime(exp_date);
                     int secure_value;
@@ -185,13 +185,13 @@ namespace Browsers.IE
                     s.Append(secure_value.ToString());
                     s.Append('\n');
                     // Written in the same two-line order that readCookies reads back.
-                    s.Append(creation[0].ToString());
-                    s.Append('\n');
-                    s.Append(creation[1].ToString());
-                    s.Append('\n');
                     s.Append(expire[0].ToString());
                     s.Append('\n');
                     s.Append(expire[1].ToString());
+                    s.Append('\n');
+                    s.Append(creation[0].ToString());
+                    s.Append('\n');
+                    s.Append(creation[1].ToString());
                     s.Append('\n');
                     // This is what IE uses to mark the end of the cookie entry
                     s.Append(SEPARATOR_LINE);
