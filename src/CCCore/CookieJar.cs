@@ -457,18 +457,10 @@ namespace CCCore
 			ArrayList rv = new System.Collections.ArrayList();
 			// ALL_VALUES spans the full range; any other value selects that single index, as a
 			// half-open range [start, stop).
-			int fA = (action == ALL_VALUES)?0:action;
-			int actionStart = fA;
-			actionStart = fA;
-			int tA = (action == ALL_VALUES)?Constants.ACTION_SIZE:action + 1;
-			int actionStop = tA;
-			actionStop = tA;
-			int fT = (type == ALL_VALUES)?0:type;
-			int typeStart = fT;
-			typeStart = fT;
-			int tT = (type == ALL_VALUES)?Constants.TYPE_SIZE:type + 1;
-			int typeStop = tT;
-			typeStop = tT;
+			int actionStart = (action == ALL_VALUES)?0:action;
+			int actionStop = (action == ALL_VALUES)?Constants.ACTION_SIZE:action + 1;
+			int typeStart = (type == ALL_VALUES)?0:type;
+			int typeStop = (type == ALL_VALUES)?Constants.TYPE_SIZE:type + 1;
 			for (int i = actionStart; i < actionStop; i++)
 			{
 				ArrayList[] y_jar = jar[i];
@@ -491,18 +483,10 @@ namespace CCCore
 		{
             int sum = 0;
 			// Same range rules as getCookiesFromJar, summing list sizes instead of copying them.
-			int fA = (action == ALL_VALUES)?0:action;
-			int actionStart = fA;
-			actionStart = fA;
-			int tA = (action == ALL_VALUES)?Constants.ACTION_SIZE:action + 1;
-			int actionStop = tA;
-			actionStop = tA;
-			int fT = (type == ALL_VALUES)?0:type;
-			int typeStart = fT;
-			typeStart = fT;
-			int tT = (type == ALL_VALUES)?Constants.TYPE_SIZE:type + 1;
-			int typeStop = tT;
-			typeStop = tT;
+			int actionStart = (action == ALL_VALUES)?0:action;
+			int actionStop = (action == ALL_VALUES)?Constants.ACTION_SIZE:action + 1;
+			int typeStart = (type == ALL_VALUES)?0:type;
+			int typeStop = (type == ALL_VALUES)?Constants.TYPE_SIZE:type + 1;
 			for (int i = actionStart; i < actionStop; i++)
 			{
 				ArrayList[] y_jar = jar[i];

@@ -386,16 +386,10 @@ namespace CCCore.Ext
 			// A specific index selects the half-open range [n, n+1). ALL_VALUES (-1) expands to
 			// the whole dimension.
 			int 
-				param_i_start = (action == ALL_VALUES ? 0 : action), 
-				i_start = param_i_start,
-				param_i_end = (action == ALL_VALUES ? Constants.ACTION_SIZE : action + 1),
-				i_end = param_i_end,
-				param_j_start = (type == ALL_VALUES ? 0 : type),
-				j_start = param_j_start;
-			
-			int
-				param_j_end = (type == ALL_VALUES ? Constants.TYPE_SIZE : type + 1),
-				j_end = param_j_end;
+				i_start = (action == ALL_VALUES ? 0 : action), 
+				i_end = (action == ALL_VALUES ? Constants.ACTION_SIZE : action + 1),
+				j_start = (type == ALL_VALUES ? 0 : type),
+				j_end = (type == ALL_VALUES ? Constants.TYPE_SIZE : type + 1);
 	
 			//
 			// loop through the appropriate cells
@@ -421,11 +415,9 @@ namespace CCCore.Ext
 			int count = 0;
 			
 			int 
-				param_i_start = (action == ALL_VALUES ? 0 : action), 
-				i_start = param_i_start,
+				i_start = (action == ALL_VALUES ? 0 : action), 
 				i_end = (action == ALL_VALUES ? Constants.ACTION_SIZE : action + 1),
-				param_j_start = (type == ALL_VALUES ? 0 : type),
-				j_start = param_j_start,
+				j_start = (type == ALL_VALUES ? 0 : type),
 				j_end = (type == ALL_VALUES ? Constants.TYPE_SIZE : type + 1);
 	
 			//
