@@ -35,7 +35,7 @@ namespace CCCore {
             // Extended actions from the user lists win unless typeOverride is set; with
             // typeOverride the cookie type can replace a list result, and a type with no matching
             // setting leaves the list action as it was.
-            if ((int)action == (int)Data.ExtCookieAction.NONE || settings.typeOverride) {
+            if (action == Data.ExtCookieAction.NONE || settings.typeOverride) {
                 switch (classification.getType()) {
                     case Data.CookieType.AD:
                         action = settings.adCookie ? Data.ExtCookieAction.REJECT : action;
@@ -50,7 +50,7 @@ namespace CCCore {
             }
 
             //attribute filtering
-            if ((int)action == (int)Data.ExtCookieAction.NONE || (settings.expireOverride && !settings.typeOverride)) {
+            if (action == Data.ExtCookieAction.NONE || (settings.expireOverride && !settings.typeOverride)) {
                 // if expirefiltering is on and the cookies has not been rejected
                 if (settings.expireFilter) {
                     // One "now" is taken so that every span in the switch measures from the same
@@ -89,14 +89,14 @@ namespace CCCore {
                 }
             }
             //unknown filtering
-            if ((int)action == (int)Data.ExtCookieAction.NONE) {
+            if (action == Data.ExtCookieAction.NONE) {
                 action = settings.rejectUnknown ? Data.ExtCookieAction.REJECT : action;
                 action = settings.acceptUnknownAsSessionOnly ? Data.ExtCookieAction.SESSION_ONLY : action;
                 action = settings.acceptUnknown ? Data.ExtCookieAction.ACCEPT : action;
             }
 
             //scan if default
-            action = (int)action == (int)Data.ExtCookieAction.NONE ? sessionLists.contains(address) : action;
+            action = action == Data.ExtCookieAction.NONE ? sessionLists.contains(address) : action;
 
             return action;
         }

@@ -357,10 +357,10 @@ namespace CCCore{
 	  }
 	  //process the interesting looking cookies
 	  if ( names != null ) {
-	    ClassifiedCookie[] ints = new ClassifiedCookie[(uint)interesting.Count];
+	    ClassifiedCookie[] prompted = new ClassifiedCookie[interesting.Count];
 	    //copy it over
-	    interesting.CopyTo(ints);
-	    ExtendedPromptDialog ed = new ExtendedPromptDialog(ints,this);
+	    interesting.CopyTo(prompted);
+	    ExtendedPromptDialog ed = new ExtendedPromptDialog(prompted,this);
 	    ExtCookieAction[] potential_actions = ed.getResponse();
 	    for (int i = 0; i < potential_actions.Length; i ++ ){
 	      // Actions come back in the same order as the cookies passed in, so index i lines up with
@@ -409,7 +409,7 @@ namespace CCCore{
 	is_javascript = (is_javascript ? is_javascript : br.Uri.AbsoluteUri.EndsWith(".js"));
 	string sContent = System.Text.Encoding.UTF8.GetString(content);
 	try{
-	  int teams = 0;
+	  int removed = 0;
 	  //get the url
 	  Uri u = br.Uri;
 	  HostName hn = new HostName(u.Host);
@@ -418,9 +418,9 @@ namespace CCCore{
 	  if(settings.JavaScriptRemoveAdSites && CookieRatings.adRating(u) == RatingLevel.CERTAIN){
 	    if(is_javascript){
 	      sContent = sContent.Remove(0,sContent.Length);
-	      teams = 1;
+	      removed = 1;
 	    }else{
-	      teams = CookieProcessor.removeAllJavaScript(ref sContent);
+	      removed = CookieProcessor.removeAllJavaScript(ref sContent);
 	    }
 	    content = System.Text.Encoding.UTF8.GetBytes(sContent);
 	  }else if(settings.JavaScriptFilter){
@@ -434,10 +434,10 @@ namespace CCCore{
 	    if (ret != ExtCookieAction.ACCEPT &&
 	      ! (settings.JavaScriptAccept && ret == ExtCookieAction.NONE)){
 	      //do a thgouroug job
-	      teams = CookieProcessor.doublyImprovedJavascriptCookieFiltering(ref content);
+	      removed = CookieProcessor.doublyImprovedJavascriptCookieFiltering(ref content);
 	    }
 	    //see if any javascript remained to be invocked
-	    if ( teams > 0 ) { 
+	    if ( removed > 0 ) { 
 	      //inform the gui
 	      this.javascriptUris.Add(u);
 	    }
@@ -462,7 +462,7 @@ namespace CCCore{
     private  static void Main(){
       bool try_launch = true;
       // The count includes this process, so more than one means another instance is running.
-      Process[] list_procs = Process.GetProcessesByName("ccrusher");
+      Process[] list_procs = Process.GetProcessesByName(Constants.PROCESS);
       //see if cc is already open
       if(list_procs.Length > 1){
 	//warn not to do this, unless fast switching
