@@ -155,10 +155,10 @@ namespace Proxy.Http
 			// Scans byte by byte for CRLFCRLF; ret ends at the final \n of the first match.
 			for(; index < byte_request.Length && ret == -1; index++)	// find the request-reply delimeter, if any
 			{
-				int data = (int)byte_request[index];
+				int data = byte_request[index];
 				char c = Convert.ToChar(data);
-				bool postIndex = DELIMETER[del] == c;
-				del = postIndex ? del + 1 : 0;
+				bool matched = DELIMETER[del] == c;
+				del = matched ? del + 1 : 0;
 				ret = del == DELIMETER.Length ? index : -1;
 			}
 			// Without a delimiter the whole buffer is used.
@@ -177,7 +177,7 @@ namespace Proxy.Http
 			string method;
 			string url = null;
 			Version version = null;
-			int blarg = 0;
+			int headerEnd = 0;
 			string headerBag;
 			string[] lineBag;
 			NameValueCollection headers = new NameValueCollection();
@@ -186,11 +186,11 @@ namespace Proxy.Http
 				throw new ArgumentNullException("_request");
 			
 			// The cut keeps one character past the first \r, dropping the trailing "\n\r\n".
-			blarg = _request.IndexOf("\r\n\r\n") + 1;				// we break passed the body, but make no guarantee about it
-			blarg = blarg <= 0 ? _request.Length : blarg;
+			headerEnd = _request.IndexOf("\r\n\r\n") + 1;				// we break passed the body, but make no guarantee about it
+			headerEnd = headerEnd <= 0 ? _request.Length : headerEnd;
 			
 			// parse the headers
-			headerBag = blarg == _request.Length ? _request : _request.Substring(0, blarg);
+			headerBag = headerEnd == _request.Length ? _request : _request.Substring(0, headerEnd);
 			// Lines are split on \n and trimmed below, which removes any \r.
 			lineBag = StringUtil.splitString(headerBag, "\n", true);		// split the headers into separate lines
 
@@ -250,8 +250,8 @@ namespace Proxy.Http
 			}
 
 			// retrieves all of the cookies
-			string c = (string)headers["Cookie"];
-			c = c == null ? (string)headers["cookie"] : c;
+			string c = headers["Cookie"];
+			c = c == null ? headers["cookie"] : c;
 			if(c != null)
 			{
 				string[] cookie_bag = c.Split(';');

@@ -12,10 +12,7 @@ namespace Proxy.Http
 		public ResponseFormatException(string message) : base(message)	{				}
 		public ResponseFormatException(string message, string response) : base(message)	{	this.response = response;	}
 		public ResponseFormatException(string message, System.Exception inner) : base(message, inner)	{				}
-		/// <summary>
-		/// The request argument is stored as the response text.
-		/// </summary>
-		public ResponseFormatException(string message, string request, System.Exception inner) : base(message, inner)	{	this.response = request;	}
+		public ResponseFormatException(string message, string response, System.Exception inner) : base(message, inner)	{	this.response = response;	}
 		public string getResponse() { return response; }
 	}
 }

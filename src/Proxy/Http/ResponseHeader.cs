@@ -121,7 +121,7 @@ namespace Proxy.Http
 				cookBuilder.Append("Set-Cookie: ");
 				// A cookie with exactly this name is written as its value alone, with no "name="
 				// prefix.
-				if(!cookie.Name.Equals("yep_this_is_a_hack__delete_me"))
+				if(!cookie.Name.Equals(CookieUtil.NAMELESS_COOKIE_ID))
 				{
 					cookBuilder.Append(cookie.Name);
 					cookBuilder.Append('=');
