@@ -38,7 +38,7 @@ namespace Proxy
 		public bool Threaded;
 
 		/// <summary> Gets the server's loopback address (127.0.0.1). </summary>
-		public string Address	{	get{ return "127.0.0.1"; }	}
+		public string Address	{	get{ return Data.Constants.DEFAULT_ADDRESS; }	}
 		/// <summary> Gets the proxy's listening port on 127.0.0.1. Can only change via the restart() commend. </summary>
 		public int Port			{	get{ return port; }			}
 		/// <summary> Gets the Uri of the proxy server. </summary>

@@ -69,7 +69,6 @@ namespace Proxy
 			{
 				// A suspended thread cannot be aborted, so it is resumed first.
 				resume();
-				ThreadState ts = thread.ThreadState;
 				ThreadState kill = ThreadState.Unstarted | ThreadState.Stopped;
 				// Only true when neither Unstarted nor Stopped is set.
 				if((thread.ThreadState & (kill)) == ThreadState.Running)

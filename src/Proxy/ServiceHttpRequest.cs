@@ -37,7 +37,7 @@ namespace Proxy{
     private int errorCount;
 
 
-    #region Constuctors
+    #region Constructors
 
     public  ServiceHttpRequest(Socket incoming):this(incoming,((WebProxy)null)){}
     public  ServiceHttpRequest(Socket incoming,WebProxy chain):this(incoming,chain,new IProxyListener[0]){}
@@ -215,7 +215,7 @@ namespace Proxy{
 
 	  //get the response
 	  SocketBufferedReader fromHost = new SocketBufferedReader(ref toHost);
-	  byte[] tmp = null;
+	  byte[] chunk = null;
 	  // Accepts both CRLF and bare LF header terminators from servers.
 	  byte[] response = fromHost.readUntilAny(new string[]{"\n\r\n","\n\n"});
 	  if (response.Length>0){
@@ -227,7 +227,7 @@ namespace Proxy{
 	      // 1.0 200 header is sent and the bytes already read are relayed as content.
 	      if(!header_string.StartsWith("HTTP")){
 		resp = new ResponseHeader(new Version(1,0),HttpStatusCode.OK, "OK");
-		tmp = response;
+		chunk = response;
 	      }else{
 		errorCount ++;
 		throw ex;
@@ -260,24 +260,24 @@ namespace Proxy{
 		incoming.Send(send,send.Length,SocketFlags.None);
 	      }catch(SocketException){
 		errorCount ++;
-		tmp = null;
+		chunk = null;
 	      }
 	    }
 
 	    // Bytes kept from a headerless reply are relayed first; a client that has already gone or
 	    // a disposed service skips reading from the host.
-	    tmp = (tmp != null || Disposed || ! incoming.Connected)? tmp : fromHost.read(4096);
-	    while( tmp != null && tmp.Length > 0){
+	    chunk = (chunk != null || Disposed || ! incoming.Connected)? chunk : fromHost.read(4096);
+	    while( chunk != null && chunk.Length > 0){
 	      try{
 		if(needsBuffering){
-		  buffer.addFragment(tmp);
+		  buffer.addFragment(chunk);
 		}else{
-		  incoming.Send(tmp,tmp.Length, SocketFlags.None);
+		  incoming.Send(chunk,chunk.Length, SocketFlags.None);
 		}
-		tmp = fromHost.read(4096);
+		chunk = fromHost.read(4096);
 	      }catch (SocketException){
 		//client terminated the connection!
-		tmp = null;
+		chunk = null;
 		errorCount++;
 	      }
 	    }
