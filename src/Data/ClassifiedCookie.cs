@@ -52,21 +52,21 @@ namespace Data {
       // Looked up by name, so RatingLevel must stay in namespace Data in this assembly or
       // Enum.ToObject gets a null type.
       System.Type t = System.Type.GetType("Data.RatingLevel");      
-      string temp = s.Substring(0,index);
+      string type_name = s.Substring(0,index);
       
       rating = (RatingLevel)System.Enum.ToObject(t, Math.Min(size,4));
       type = CookieType.UNKNOWN;
-      if(temp.Equals(CookieType.AD.ToString()))
+      if(type_name.Equals(CookieType.AD.ToString()))
         type = CookieType.AD;
-      else if(temp.Equals(CookieType.ECOMMERCE.ToString()))
+      else if(type_name.Equals(CookieType.ECOMMERCE.ToString()))
         type = CookieType.ECOMMERCE;
-      else if(temp.Equals(CookieType.SITETRACKING.ToString()))
+      else if(type_name.Equals(CookieType.SITETRACKING.ToString()))
         type = CookieType.SITETRACKING;
-      else if(temp.Equals(CookieType.UNKNOWN.ToString()))
+      else if(type_name.Equals(CookieType.UNKNOWN.ToString()))
         type = CookieType.UNKNOWN;
       else {
         // An unrecognised type name throws instead of falling back to UNKNOWN.
-        throw new System.ArgumentException("invalid type of "+ temp);
+        throw new System.ArgumentException("invalid type of "+ type_name);
       }
       
       c = new Classification(type, rating);

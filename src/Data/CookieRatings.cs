@@ -180,7 +180,7 @@ namespace Data {
 			// Scoring stops once the cap is reached; the sum can still go past it, for example 3+3
 			// = 6, and convertToRating clamps it later.
 			for(int j=0;points<MAX_POINTS && j<domain_points.Length;j++) {
-				HostNamePoints data = (HostNamePoints)domain_points[j];
+				HostNamePoints data = domain_points[j];
 				points += data.host.contains(domain) ? data.points : 0;
 			}
 			return points;
@@ -190,7 +190,7 @@ namespace Data {
 				string cookie_name) {
 			int points = 0;
 			for(int j=0;points<MAX_POINTS && j<name_points.Length;j++) {
-				CookieNamePoints data = (CookieNamePoints)name_points[j];
+				CookieNamePoints data = name_points[j];
 				points+= data.wildcard.isMatch(cookie_name) ? data.points : 0;
 			}//end outside interator
 			return points;

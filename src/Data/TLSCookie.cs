@@ -162,7 +162,7 @@ namespace Data
             }
             // A cookie with this exact name is stored with an empty name, so ToString writes no
             // "name=" prefix.
-            name = c.Name.Equals("yep_this_is_a_hack__delete_me") ? string.Empty : c.Name;
+            name = c.Name.Equals(CookieUtil.NAMELESS_COOKIE_ID) ? string.Empty : c.Name;
             ret = new TLSCookie(domain, c.Path,
                 name, c.Value.Replace("%2c", ","), c.TimeStamp, c.Expires, c.Secure);
             // Set after construction, so it changes ToString output but not the stored hash.

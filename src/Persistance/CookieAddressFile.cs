@@ -106,7 +106,6 @@ namespace Persistance
 		{
 			System.Collections.ArrayList rv = new System.Collections.ArrayList();
 			System.IO.StreamReader file = null;
-			System.Text.StringBuilder buff = new System.Text.StringBuilder();
 			try
 			{
 				System.String line = null;
@@ -137,7 +136,7 @@ namespace Persistance
 			}
 
 			// An absent or empty file gives an empty array, not null.
-			CookieAddress[] return_value = new CookieAddress[(uint) rv.Count];
+			CookieAddress[] return_value = new CookieAddress[rv.Count];
 			rv.CopyTo(return_value);
 			return return_value;
 		}
