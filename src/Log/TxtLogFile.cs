@@ -154,11 +154,10 @@ namespace Log
         private StreamWriter getStreamWriter(bool append) //opens up a StreamWriter to the specific file with the name "filename"
         {
             StreamWriter streamWriter = null;
-            DirectoryInfo di = null;
             String pathToFile = null;
 
             if (!Directory.Exists(DIRECTORY))
-                di = Directory.CreateDirectory(DIRECTORY);
+                Directory.CreateDirectory(DIRECTORY);
             pathToFile = DIRECTORY + '\\' + this.filename;
             streamWriter = new StreamWriter(pathToFile, append);
 

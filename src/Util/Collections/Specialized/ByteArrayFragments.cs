@@ -143,7 +143,6 @@ namespace Util.Collections.Specialized
 			// This check uses the total byte count, so index is a byte position in the combined
 			// contents, not a fragment number; index Length appends.
 			if(index < 0 || index > Length) throw new ArgumentException("must be within the bounds of the combined fragments", "index");
-			if(length <= 0) throw new ArgumentException("must be greater than 0", " length");
 
 			if(index == Length)
 				addFragment(bytes, offset, length);

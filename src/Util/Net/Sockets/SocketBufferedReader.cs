@@ -31,7 +31,6 @@ namespace Util.Net.Sockets
 
 			socket = s;
 			leftover = NO_LEFTOVER;
-			return;
 		}
 
 		/// <returns>Total number of bytes available in all buffers, all extraneous data as well as the socket's own buffer now</returns>
@@ -69,15 +68,8 @@ namespace Util.Net.Sockets
 			while (socket.Available > 0)
 			{
 				byte[] sbuff = new byte[DEFAULT_READ_BUFFER];
-				try
-				{
-					cnt = socket.Receive(sbuff, sbuff.Length, SocketFlags.None);
-					frags.addFragment(sbuff, cnt);
-				}
-				catch (SocketException ex)
-				{
-					throw;
-				}
+				cnt = socket.Receive(sbuff, sbuff.Length, SocketFlags.None);
+				frags.addFragment(sbuff, cnt);
 			}
 
 			// An empty result is the shared empty array, not a new one.
@@ -123,7 +115,7 @@ namespace Util.Net.Sockets
 					{
 						cnt = socket.Receive(buff, buff.Length, SocketFlags.None);
 					}
-					catch (SocketException ex)
+					catch (SocketException)
 					{ //socket in error state, so no more data
 						cnt = 0;
 					}
@@ -206,7 +198,7 @@ namespace Util.Net.Sockets
 					{
 						got = socket.Receive(buff, buff.Length, SocketFlags.None);
 					}
-					catch (SocketException ex)
+					catch (SocketException)
 					{ //socket in error state, so no more data
 						got = 0;
 					}
