@@ -77,7 +77,7 @@ namespace Browsers.IE
 		{
 			if (!dialup_connection)
 			{
-				RegistryKey srk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
+				RegistryKey srk = Registry.CurrentUser.OpenSubKey(IEConstants.LAN_SETTINGS, true);
 				string proxy_data = srk == null || srk.GetValue(REGISTRY_LAN_PROXYDATA)==null ? null : srk.GetValue(REGISTRY_LAN_PROXYDATA).ToString();
 				string proxy_registry_string = this.buildProxyRegistryString(address, port, proxy_data);
 
@@ -91,7 +91,7 @@ namespace Browsers.IE
 			}
 			else
 			{
-				RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Connections", true);
+				RegistryKey rk = Registry.CurrentUser.OpenSubKey(IEConstants.DIALUP_KEY, true);
 
 				try
 				{
@@ -211,7 +211,7 @@ namespace Browsers.IE
 			StringBuilder sb = new StringBuilder(255);
 			if (port > 0)
 			{
-				address = address==null ? "127.0.0.1" : address;
+				address = address==null ? Data.Constants.DEFAULT_ADDRESS : address;
 				sb.Append(PROXY_TYPE[Convert.ToInt16(ProxyTypeIndex.HTTP)]);
 				sb.Append(address);
 				sb.Append(ADDRESS_DELIMITER);

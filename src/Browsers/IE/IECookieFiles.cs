@@ -53,8 +53,7 @@ namespace Browsers.IE
                 }
                 // Part 2: Build one file at a time
                 // The '*' literal marks the last line of the output
-                const string star = SEPARATOR_LINE;
-                if (cookie_info[8].Equals(star))
+                if (cookie_info[8].Equals(SEPARATOR_LINE))
                 {
                     // The third line holds domain and path together, e.g. "example.com/dir/" gives
                     // domain "example.com" and path "/dir/". With no slash, or a slash at index 0,

@@ -313,7 +313,7 @@ namespace Browsers.IE
                 if (index_delete >= 0)
                 {
                     string cache_loc = cache_locations[index_delete];
-                    bool deleted = TempInetFiles.deleteEntry(cache_loc);
+                    TempInetFiles.deleteEntry(cache_loc);
                 }
             }
             for (int i = 0; i < adds.Length; i++)

@@ -351,7 +351,7 @@ namespace Browsers.IE
 		
 			string[] current_files=null;
 		
-			string[] orphanes=null;
+			string[] orphans=null;
 			string[] delinquent=null;
 		
 			//READING WINDOWS CACHE ENTRIES
@@ -368,18 +368,18 @@ namespace Browsers.IE
 			differences = StringUtil.getDifferences(last_indexed_pointers, current_files);
 			// Entry 0 is taken as the indexed paths with no current file, and entry 1 as the files
 			// with no index entry.
-			orphanes = differences[0];
+			orphans = differences[0];
 			delinquent = differences[1];
 			
 			//DELETING CACHE ENTRIES
-			for (int i=0; i<orphanes.Length; i++)
+			for (int i=0; i<orphans.Length; i++)
 			{
-				string orphan_name=orphanes[i];
+				string orphan_name=orphans[i];
 				int orphan_index = Array.IndexOf(last_indexed_pointers, orphan_name);
 				if (orphan_index>=0)
 				{
 					string entry_name=last_indexed_names[orphan_index];
-					bool deleted = TempInetFiles.deleteEntry(entry_name);
+					TempInetFiles.deleteEntry(entry_name);
 				}
 			}
 
@@ -387,7 +387,7 @@ namespace Browsers.IE
 			for (int i=0; i<delinquent.Length; i++)
 			{
 				string file_name=delinquent[i];
-				int removed = clearCookiesByFilename(file_name);
+				clearCookiesByFilename(file_name);
 				File.Delete(file_name);
 			}
 		}

@@ -43,7 +43,7 @@ namespace Browsers.IE
 		{
 			try
 			{
-				RegistryKey dialupKey=Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Connections", false);
+				RegistryKey dialupKey=Registry.CurrentUser.OpenSubKey(IEConstants.DIALUP_KEY, false);
 				StringCollection dialupNames=new StringCollection();
 				
 				string[] masterList=dialupKey.GetValueNames();
@@ -57,7 +57,7 @@ namespace Browsers.IE
 				
 				// Index 0 is always the LAN connection, and dial-up entries follow it.
 				connections=new IEConnection[dialupNames.Count+1];
-				connections[0]=new IEConnection("LAN Connection", isActive("LAN Connection"));
+				connections[0]=new IEConnection(IEConnection.LAN_CONNECTION_NAME, isActive(IEConnection.LAN_CONNECTION_NAME));
 				for (int i=0; i<dialupNames.Count; i++)
 				{
 					connections[i+1]=new IEConnection(dialupNames[i], isActive(dialupNames[i]));
