@@ -3,6 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using Data;
 
 namespace Display.ConfigurationGroup
 {
@@ -319,7 +320,7 @@ namespace Display.ConfigurationGroup
 				session.Proxy.Chaining = false;
 				proxyChainGroupBox.Text = "Proxy Chain Settings (not initalized):";
 				MessageBox.Show("Cookie Crusher was unable to initalize the proxy server it is supposed to chain to.  Please check the chained proxy's address and port.",
-							(session.Licensed ? "Cookie Crusher" : "Cookie Crusher (30-Day Trial Version)"),
+							(session.Licensed ? Constants.LICENSED_TITLE : Constants.TRIAL_TITLE),
 							MessageBoxButtons.OK,
 							MessageBoxIcon.Warning
 							);
@@ -360,7 +361,7 @@ namespace Display.ConfigurationGroup
 			{
 				// If there is a duplicate, give a message
 				MessageBox.Show("The path " + newPath + " is already in the box.",
-								(session.Licensed ? "Cookie Crusher" : "Cookie Crusher (30-Day Trial Version)"),
+								(session.Licensed ? Constants.LICENSED_TITLE : Constants.TRIAL_TITLE),
 								MessageBoxButtons.OK,
 								MessageBoxIcon.Information
 								);
@@ -408,7 +409,7 @@ namespace Display.ConfigurationGroup
 
 			// Give a result
 			MessageBox.Show("Number of new directories added: " + added,
-							(session.Licensed ? "Cookie Crusher" : "Cookie Crusher (30-Day Trial Version)"),
+							(session.Licensed ? Constants.LICENSED_TITLE : Constants.TRIAL_TITLE),
 							MessageBoxButtons.OK,
 							MessageBoxIcon.Information
 							);

@@ -220,7 +220,7 @@ namespace Display.FilterLists
 
 		{
 
-			Help.ShowHelp(dialogBox, Application.StartupPath+@"\cchelp.chm", HelpNavigator.Topic, "filters_panel.htm");
+			Help.ShowHelp(dialogBox, Application.StartupPath+Constants.HELP_FILENAME, HelpNavigator.Topic, "filters_panel.htm");
 
 		}
 

@@ -51,7 +51,7 @@ namespace Display.JavaScript
 
 		  // One sort direction per column, all ascending at first; each flag is kept separately
 		  // while the other column is sorted.
-		  columnDescending		= new bool[2];
+		  columnDescending		= new bool[columnNames.Length];
 		  
 		  sorter				= new ListViewSortByColumn();
 		  theView.ListViewItemSorter = sorter;

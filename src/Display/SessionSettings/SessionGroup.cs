@@ -94,9 +94,8 @@ namespace Display.SessionSettings
 			popupMenu = new ContextMenu(menuItems);			
 
 			cookies = s.Jar;
-			// Must match columnNames.Length. The sorter and the header text index this array by
-			// column.
-			columnDescending = new bool[7];
+			// One per column; the sorter and the header text index this array by column.
+			columnDescending = new bool[columnNames.Length];
 
 			sorter = new ListViewSortByColumn();
 			// The view sorts through this comparer. Changing sorter.column or descending has no
@@ -385,7 +384,7 @@ namespace Display.SessionSettings
 		/// </summary>
 		private void populateList(Data.ExtCookieAction action)
 		{
-			ArrayList[] lists = new ArrayList[4];
+			ArrayList[] lists = new ArrayList[Constants.TYPE_SIZE];
 			int count = 0;
 			if (!adCheckBox.Checked)
 				lists[count++] = cookies.getCookies(action, CookieType.AD);
@@ -519,7 +518,7 @@ namespace Display.SessionSettings
 			DialogResult result;
 			// Empties the whole jar, including cookies the filters hide, which is why confirmation
 			// is asked first.
-			result = MessageBox.Show("This will delete the ENTIRE list, not only the displayed cookies.  Are you sure you want to clear the list?", session.Licensed ? "Cookie Crusher" : "Cookie Crusher (30-Day Trial Version)", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
+			result = MessageBox.Show("This will delete the ENTIRE list, not only the displayed cookies.  Are you sure you want to clear the list?", session.Licensed ? Constants.LICENSED_TITLE : Constants.TRIAL_TITLE, MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
 			if (result == DialogResult.Yes)
 			{
 				theView.Items.Clear();

@@ -101,7 +101,7 @@ namespace Display.StoredCookies
 			this.tooltip = new ToolTip();
 			this.totalLabel = new Label();
 			// Only the five visible columns get a direction; the INDEX column is never sorted.
-			this.columnDescending = new bool[5];
+			this.columnDescending = new bool[INDEX];
 			this.sorter = new ListViewSortByColumn();
 			this.theView.ListViewItemSorter = this.sorter;
 		}
@@ -487,11 +487,11 @@ namespace Display.StoredCookies
 		{
 			// Only the folder of the chosen file is kept; for example, "C:\data\cookies.txt"
 			// becomes "C:\data". A folder already listed is reported, not added twice.
-			string subfix = Path.GetDirectoryName(this.dialogBox.FileName);
-			if (this.path.Items.Contains(subfix))
-				MessageBox.Show("The path "+subfix+" is already listed.", this.session.Licensed ? "Cookie Crusher" : "Cookie Crusher (30-Day Trial Version)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			string newPath = Path.GetDirectoryName(this.dialogBox.FileName);
+			if (this.path.Items.Contains(newPath))
+				MessageBox.Show("The path "+newPath+" is already listed.", this.session.Licensed ? Constants.LICENSED_TITLE : Constants.TRIAL_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Information);
 			else
-				this.path.Items.Add(subfix);
+				this.path.Items.Add(newPath);
 			// The list is saved in both cases.
 			this.saveItems();
 		}
@@ -527,7 +527,7 @@ namespace Display.StoredCookies
 				}
 			}
 			this.saveItems();
-			MessageBox.Show("Number of new directories added to the path list: "+directoriesAdded, this.session.Licensed ? "Cookie Crusher" : "Cookie Crusher (30-Day Trial Version)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			MessageBox.Show("Number of new directories added to the path list: "+directoriesAdded, this.session.Licensed ? Constants.LICENSED_TITLE : Constants.TRIAL_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Information);
 		}
 
 
