@@ -19,7 +19,7 @@ namespace Display.FilterRules
 		CheckBox expireBox = new CheckBox();
 		ComboBox expireComboBox = new ComboBox();
 		CheckBox overrideBox = new CheckBox();
-		CheckBox overrideBox2 = new CheckBox();
+		CheckBox expireOverrideBox = new CheckBox();
 		GroupBox dividerLine3 = new GroupBox();
 		Label unknownLabel = new Label();
 		RadioButton acceptRadio = new RadioButton();
@@ -99,22 +99,21 @@ namespace Display.FilterRules
 
 			expireBox = new CheckBox();
 			expireBox.Text = "Accept a cookie that expires";
-			expireBox.Checked = false;
 			expireBox.Location = new Point(8, 143);
 			expireBox.FlatStyle = FlatStyle.Flat;
 			expireBox.Width = (this.Width - RIGHT_PAD)/3;
 			expireBox.Checked = settings.expireFilter;
 			expireBox.CheckedChanged += new EventHandler(this.expireBox_CheckedChanged);
 
-			overrideBox2 = new CheckBox();
+			expireOverrideBox = new CheckBox();
 			// enableExpirationInfo reads expireBox, which must already be loaded above.
-			overrideBox2.Enabled = enableExpirationInfo();
-			overrideBox2.Text = "Override the filter lists with this rule";
-			overrideBox2.Location = new Point(8, 163);
-			overrideBox2.FlatStyle = FlatStyle.Flat;
-			overrideBox2.Width = (this.Width - RIGHT_PAD);
-			overrideBox2.Checked = settings.expireOverride;
-			overrideBox2.CheckedChanged += new EventHandler(this.overrideBox2_CheckedChanged);
+			expireOverrideBox.Enabled = enableExpirationInfo();
+			expireOverrideBox.Text = "Override the filter lists with this rule";
+			expireOverrideBox.Location = new Point(8, 163);
+			expireOverrideBox.FlatStyle = FlatStyle.Flat;
+			expireOverrideBox.Width = (this.Width - RIGHT_PAD);
+			expireOverrideBox.Checked = settings.expireOverride;
+			expireOverrideBox.CheckedChanged += new EventHandler(this.expireOverrideBox_CheckedChanged);
 
 			// The index of each entry is what settings.expireIndex stores, so reordering or
 			// inserting entries changes the meaning of saved values.
@@ -195,7 +194,7 @@ namespace Display.FilterRules
 					// divider
 					this.dividerLine2,
 					// expiration info
-					this.expireBox, this.expireComboBox, this.overrideBox2,
+					this.expireBox, this.expireComboBox, this.expireOverrideBox,
 					// divider
 					this.dividerLine3,
 					// default format info
@@ -246,9 +245,9 @@ namespace Display.FilterRules
 				return true;
 			else
 			{
-				// Clearing overrideBox2 here also resets expireOverride through its handler once
+				// Clearing expireOverrideBox here also resets expireOverride through its handler once
 				// initialisation is done.
-				overrideBox2.Checked = false;
+				expireOverrideBox.Checked = false;
 				return false;
 			}
 		}
@@ -278,13 +277,13 @@ namespace Display.FilterRules
 
 		private void expireBox_CheckedChanged(object sender, EventArgs e)
 		{
-			this.overrideBox2.Enabled = this.enableExpirationInfo();
+			this.expireOverrideBox.Enabled = this.enableExpirationInfo();
 			this.expireComboBox.Enabled = this.enableExpirationInfo();
 			this.session.Settings.expireFilter = this.expireBox.Checked;
 		}
 
-		private void overrideBox2_CheckedChanged(object sender, EventArgs e)
-		{ this.session.Settings.expireOverride = this.overrideBox2.Checked; }
+		private void expireOverrideBox_CheckedChanged(object sender, EventArgs e)
+		{ this.session.Settings.expireOverride = this.expireOverrideBox.Checked; }
 
 		private void rejectRadio_CheckedChanged(object sender, EventArgs e)
 		{ this.session.Settings.rejectUnknown = this.rejectRadio.Checked; }
